@@ -1,0 +1,10 @@
+namespace SyncLib.Messaging.Messages.Notification
+{
+    public class LogStatus : NotificationMessage
+    {
+      
+        public LogStatus()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SyncLib.Database
+{
+	public interface IReplicaEventInfo : IEventInfo
+	{
+		SyncPathType SyncType { get; set; }
+
+	}
+}

@@ -1,0 +1,9 @@
+using DB.Repository;
+
+namespace SyncLib.Database
+{
+    public interface IWorkspaceLocationRepository : IRepository<WorkspaceLocation>
+    {
+        WorkspaceLocation GetWorkspaceLocation(string pWorkspaceName, string pLocationId);
+    }
+}

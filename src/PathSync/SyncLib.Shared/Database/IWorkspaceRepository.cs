@@ -1,0 +1,9 @@
+using DB.Repository;
+
+namespace SyncLib.Database
+{
+	public interface IWorkspaceRepository : IRepository<Workspace>
+	{
+		Workspace GetByName(string pWorkspaceName);
+	}
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using log4net;
+using SyncLib.Database;
+using SyncLib.Replica;
+
+namespace SyncLib.Syncing.Local.Directory {
+    public class Conflict : SyncHandler {
+        private static List<TimeSpan> _LastHandleCompletionTimes = new List<TimeSpan>();
+        private static TimeSpan _AvgCompletionTime = new TimeSpan(0, 0, 1);
+
+        public static TimeSpan GetAvgTime() {
+            return _AvgCompletionTime;
+        }
+
+        public Conflict(ICompareEvent pEvent, ILocalReplica pLocal, IRemoteReplica pRemote, ILog syncLog) : base(pEvent, pLocal, pRemote, syncLog) {
+        }
+
+        protected override void UpdateAvgTime(TimeSpan elapsedTime, bool finished) {
+            if (finished) {
+                _LastHandleCompletionTimes.Add(elapsedTime);
+                if (_LastHandleCompletionTimes.Count > 10)
+                    _LastHandleCompletionTimes.RemoveAt(0);
+            } else {
+                if (_LastHandleCompletionTimes.Count == 0) {
+                    _LastHandleCompletionTimes.Add(elapsedTime);
+                } else {
+                    _LastHandleCompletionTimes[_LastHandleCompletionTimes.Count - 1] = _LastHandleCompletionTimes.Last().Add(elapsedTime);
+                }
+            }
+
+            _AvgCompletionTime = CalculateAvgTimeSpan(_LastHandleCompletionTimes);
+        }
+    }
+}

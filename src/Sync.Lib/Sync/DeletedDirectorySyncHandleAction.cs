@@ -1,0 +1,129 @@
+namespace SyncLib.Syncing
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Threading.Tasks;
+
+    using SyncLib.Replica;
+    using SyncLib.Messaging;
+
+    public class DeletedDirectorySyncHandleAction :
+        DirectorySyncHandleAction, ISyncHandleActionDeleted, ISyncHandleActionDependsOnDelete
+    {
+        #region Events
+
+        public event DeletedAction Deleted;
+
+        #endregion
+
+        #region Private fields
+
+        private List<string> _DependingPaths = new List<string>();
+
+        #endregion
+
+        #region Public methods
+
+        public DeletedDirectorySyncHandleAction(ISyncHandler handler, System.Threading.CancellationToken token) 
+            : base(handler, token)
+        {
+        }
+
+        public virtual Task Execute()
+        {
+            try
+            {
+                return Task.Run(async () =>
+                {
+                    await base.Execute();
+
+                    if (Deleted != null)
+                    {
+                        Deleted(this, true);
+                    }
+                });
+            }
+            catch (Exception)
+            {
+                if (Deleted != null)
+                {
+                    Deleted(this, false);
+                }
+
+                throw;
+            }
+        }
+
+        public virtual Task Execute(ISyncHandleAction callingAction)
+        {
+            try
+            {
+                return Task.Run(async () =>
+                {
+                    _DependingPaths.Remove(callingAction.Handler.CompareEvent.Event.Path);
+
+                    if (_DependingPaths.Count == 0)
+                    {
+                        await base.Execute();
+
+                        if (Deleted != null)
+                        {
+                            Deleted(this, true);
+                        }
+                    }
+                });
+            }
+            catch (Exception)
+            {
+                if (Deleted != null)
+                {
+                    Deleted(this, false);
+                }
+
+                throw;
+            }
+        }
+
+        public void AddToChildActions(ISyncHandleActionDeleted action)
+        {
+            _ChildActions.Add(action);
+        }
+
+        public void AddDepeningPath(string path)
+        {
+            if (!_DependingPaths.Contains(path))
+            {
+                _DependingPaths.Add(path);
+            }
+        }
+
+        public void OnDeleted(ISyncHandleActionDeleted action, bool succeed)
+        {
+            action.Deleted -= OnDeleted;
+
+            if (!succeed)
+            {
+                return;
+            }
+
+            _DependingPaths.Remove(action.Handler.CompareEvent.Event.Path);
+
+            if (_DependingPaths.Count == 0)
+            {
+                Execute();
+            }
+        }
+
+        public void LinkChild(ISyncHandleActionDeleted action)
+        {
+            Linked = true;
+
+            _DependingPaths.Add(action.Handler.CompareEvent.Event.Path);
+
+            action.AddToChildActions(this);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,6 @@
+using Unity;
+
+namespace SyncLib.Ioc
+{
+	public delegate IUnityContainer UnitySetup();
+}

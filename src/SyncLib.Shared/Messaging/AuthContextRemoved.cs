@@ -1,0 +1,4 @@
+namespace SyncLib.Messaging
+{
+	public delegate void AuthContextRemoved(ISyncClient pClient);
+}

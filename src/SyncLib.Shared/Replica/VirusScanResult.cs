@@ -1,0 +1,12 @@
+namespace SyncLib.Replica
+{
+    public enum VirusScanResult
+    {
+        Unknown,
+        Clean,
+        VirusDetected,
+        Error,
+        ScanFailed,
+        ScanningDisabled
+    }
+}

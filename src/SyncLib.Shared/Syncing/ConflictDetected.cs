@@ -1,0 +1,6 @@
+using SyncLib.Database;
+
+namespace SyncLib.Syncing
+{
+	public delegate void ConflictDetected(Event pEvent);
+}

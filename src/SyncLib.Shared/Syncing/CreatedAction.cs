@@ -1,0 +1,4 @@
+namespace SyncLib.Syncing
+{
+	public delegate void CreatedAction(ISyncHandleAction action, bool succeed);
+}

@@ -1,0 +1,4 @@
+namespace SyncLib.Syncing
+{
+	public delegate void DeletedAction(ISyncHandleActionDeleted action, bool succeed);
+}

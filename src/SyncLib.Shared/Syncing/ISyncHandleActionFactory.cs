@@ -1,0 +1,9 @@
+using System.Threading;
+
+namespace SyncLib.Syncing
+{
+	public interface ISyncHandleActionFactory
+	{
+		ISyncHandleAction CreateAction(ISyncHandler handler, CancellationToken token);
+	}
+}

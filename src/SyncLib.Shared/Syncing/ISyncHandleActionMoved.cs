@@ -1,0 +1,7 @@
+namespace SyncLib.Syncing
+{
+	public interface ISyncHandleActionMoved : ISyncHandleAction
+	{
+		event MovedAction Moved;
+	}
+}

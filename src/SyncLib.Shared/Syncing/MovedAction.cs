@@ -1,0 +1,4 @@
+namespace SyncLib.Syncing
+{
+	public delegate void MovedAction(ISyncHandleAction action, bool succeed);
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Data.Entity;
+using DB.Context;
+
+namespace SyncLib.Database
+{
+    public interface IArchiveContext : IBraberiaContext, IDisposable
+    {
+        DbSet<Node> Nodes { get; set; }
+        DbSet<Event> Events { get; set; }
+        DbSet<Setting> Settings { get; set; }
+
+        DateTime LastSyncTimer { get; set; }
+        DateTime LastFullSyncTimer { get; set; }
+    }
+}

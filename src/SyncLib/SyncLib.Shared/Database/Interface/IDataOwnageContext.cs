@@ -1,0 +1,13 @@
+using System;
+using System.Data.Entity;
+using DB.Context;
+
+namespace SyncLib.Database
+{
+    public interface IDataOwnageContext : IBraberiaContext, IDisposable
+    {
+        DbSet<Acl> Acls { get; set; }
+        DbSet<Workspace> Workspaces { get; set; }
+        DbSet<WorkspaceLocation> WorkspaceLocations { get; set; }
+    }
+}

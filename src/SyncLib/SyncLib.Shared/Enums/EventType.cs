@@ -1,0 +1,12 @@
+namespace SyncLib
+{
+    public enum EventType
+    {
+        Conflict = 1,
+        DataUpdated,
+        Deleted,
+        New,
+        PropertiesUpdated,
+        FailedPath
+    }
+}

@@ -1,0 +1,9 @@
+namespace SyncLib
+{
+    public enum IndexStatus
+    {
+        Incomplete,
+        Indexed,
+        Indexing
+    }
+}

@@ -1,0 +1,12 @@
+namespace SyncLib
+{
+
+    /// <summary>
+    /// Access required for some function.
+    /// </summary>
+    public enum RequiredAccess
+    {
+        ReadOnly,
+        ReadWrite
+    }
+}

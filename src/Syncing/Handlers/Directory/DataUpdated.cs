@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SyncLib.Diagnostics;
+using SyncLib.Database;
+using SyncLib.Replica;
+using log4net;
+
+namespace SyncLib.Syncing.Remote.Directory
+{
+    public class DataUpdated : SyncHandler
+    {
+        private static List<TimeSpan> _LastHandleCompletionTimes = new List<TimeSpan>();
+        private static TimeSpan _AvgCompletionTime = TimeSpan.FromSeconds(1);
+
+        public static TimeSpan GetAvgTime() 
+            { return _AvgCompletionTime; }
+
+        public DataUpdated(ICompareEvent pEvent, ILocalReplica pLocal, IRemoteReplica pRemote, ILog syncLog) : base(pEvent, pLocal, pRemote, syncLog)
+        {
+        }
+
+        protected override SyncHandleResult Handle()
+        {
+            SyncLog.Error("Invalid Action; Updating local directory");
+            throw new Exception("Invalid Action - A directory does not have binary data");
+        }
+
+        protected override void UpdateAvgTime(TimeSpan elapsedTime, bool finished)
+        {
+            if (finished)
+            {
+                _LastHandleCompletionTimes.Add(elapsedTime);
+                if (_LastHandleCompletionTimes.Count > 10)
+                    _LastHandleCompletionTimes.RemoveAt(0);
+            }
+            else
+            {
+                if (_LastHandleCompletionTimes.Count == 0)
+                    _LastHandleCompletionTimes.Add(elapsedTime);
+                else
+                    _LastHandleCompletionTimes.Last().Add(elapsedTime);
+            }
+            _AvgCompletionTime = CalculateAvgTimeSpan(_LastHandleCompletionTimes);
+        }
+    }
+}
