@@ -2,6 +2,7 @@ namespace SyncLib.Database {
     using DB.UnifOfWork;
     using DB;
     using System;
+    using Microsoft.EntityFrameworkCore;
 
     public abstract class ArchiveUnitOfWork : UnitOfWork, IArchiveUnitOfWork {
         protected ArchiveContext Archivecontext { get { return this._context as ArchiveContext; } }
@@ -24,8 +25,7 @@ namespace SyncLib.Database {
 
         public void Vacuum()
         {
-            this.Archivecontext.Database.ExecuteSqlCommand(System.Data.Entity.TransactionalBehavior.DoNotEnsureTransaction,
-                "VACUUM");
+            this.Archivecontext.Database.ExecuteSqlRaw("VACUUM");
         }
     }
 }

@@ -2,7 +2,7 @@ namespace SyncLib.Database {
     using DB;
     using DB.Repository;
     using log4net;
-    using System.Data.Entity;
+    using Microsoft.EntityFrameworkCore;
     using System.Linq;
     using System.Linq.Expressions;
 

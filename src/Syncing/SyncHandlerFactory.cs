@@ -1,6 +1,5 @@
 using System;
 using SyncLib.Database;
-using SyncLib.Diagnostics;
 using SyncLib.Replica;
 using log4net;
 

@@ -1,9 +1,7 @@
 using log4net;
-using SyncLib.Database.Disposing;
 using System;
 using SyncLib.Database;
 using DB.Context;
-using SyncLib.Diagnostics;
 using SyncLib.Ioc;
 using Unity;
 using Unity.Resolution;
@@ -29,7 +27,7 @@ namespace SyncLib.Syncing
             get
             {
                 var container = SynclibContainer.Get();
-                using (var uow = container.Resolve<IArchiveUnitOfWork>("base", new ResolverOverride[] { new ParameterOverrides { { "databaseInfo", DbInfo } } }))
+                using (var uow = container.Resolve<IArchiveUnitOfWork>("base", new ParameterOverrides { { "databaseInfo", DbInfo } }))
                 {
                     Setting classSetting = uow.Settings.GetByName("LastSyncDstamp");
                     if (classSetting != null)
@@ -51,7 +49,7 @@ namespace SyncLib.Syncing
             set
             {
                 var container = SynclibContainer.Get();
-                using (var uow = container.Resolve<IArchiveUnitOfWork>("base", new ResolverOverride[] { new ParameterOverrides { { "databaseInfo", DbInfo } } }))
+                using (var uow = container.Resolve<IArchiveUnitOfWork>("base", new ParameterOverrides { { "databaseInfo", DbInfo } }))
                 {
                     Setting classSetting = uow.Settings.GetByName("LastSyncDstamp");
                     if (classSetting == null)
@@ -74,7 +72,7 @@ namespace SyncLib.Syncing
             get
             {
                 var container = SynclibContainer.Get();
-                using (var uow = container.Resolve<IArchiveUnitOfWork>("base", new ResolverOverride[] { new ParameterOverrides { { "databaseInfo", DbInfo } } }))
+                using (var uow = container.Resolve<IArchiveUnitOfWork>("base", new ParameterOverrides { { "databaseInfo", DbInfo } }))
                 {
                     Setting classSetting = uow.Settings.GetByName("LastFullSyncDstamp");
                     if (classSetting != null)
@@ -96,7 +94,7 @@ namespace SyncLib.Syncing
             set
             {
                 var container = SynclibContainer.Get();
-                using (var uow = container.Resolve<IArchiveUnitOfWork>("base", new ResolverOverride[] { new ParameterOverrides { { "databaseInfo", DbInfo } } }))
+                using (var uow = container.Resolve<IArchiveUnitOfWork>("base", new ParameterOverrides { { "databaseInfo", DbInfo } }))
                 {
                     Setting classSetting = uow.Settings.GetByName("LastFullSyncDstamp");
                     if (classSetting == null)

@@ -7,8 +7,6 @@ using Newtonsoft.Json;
 
 namespace SyncLib.Syncing
 {
-    public delegate void DeletedAction(ISyncHandleActionDeleted action, bool succeed);
-    public delegate void MovedAction(ISyncHandleActionMoved action, bool succeed);
 
     public abstract class SyncHandleAction : ISyncHandleAction
     {

@@ -5,7 +5,6 @@ namespace SyncLib.Syncing
     using log4net;
 
     using SyncLib;
-    using SyncLib.Messaging.Client;
     using SyncLib.Messaging;
     using SyncLib.Replica;
     using SyncLib.Utilities;

@@ -1,6 +1,6 @@
 using DB.Context;
 using log4net;
-using DornevioLibrsync.DornevioFile;
+using NomadeskLibrsync.NomadeskFile;
 using SyncLib.Database;
 using SyncLib.Ioc;
 using SyncLib.Node;

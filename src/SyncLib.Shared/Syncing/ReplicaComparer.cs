@@ -9,8 +9,8 @@ using SyncLib.Node;
 using SyncLib.Replica;
 using SyncLib.Utilities;
 using Event = SyncLib.Database.Event;
-using EventConflict = SyncLib.LogicalTimestamp.EventConflict;
-using EventType = SyncLib.LogicalTimestamp.EventType;
+using EventConflict = SyncLib.Syncing.EventConflict;
+using EventType = SyncLib.EventType;
 
 namespace SyncLib.Syncing
 {
@@ -208,10 +208,10 @@ namespace SyncLib.Syncing
 
             if (!changed)
             {
-                ClientEventInfo clientEvent = new ClientEventInfo(Replica.EventType.DataUpdated, conflictNode.Type)
+                ClientEventInfo clientEvent = new ClientEventInfo(EventType.DataUpdated, conflictNode.Type)
                 {
                     Path = conflictNode.RelativePath,
-                    EventType = LogicalTimestamp.EventType.New,
+                    EventType = EventType.New,
                     SyncDirection = SyncDirection.TwoWay,
                     SyncType = SyncPathType.LocalChange,
                     HighPriority = false,
@@ -220,7 +220,7 @@ namespace SyncLib.Syncing
                 Event DbEvent = _localReplica.Archive.CreateEvent(conflictNode.RelativePath, clientEvent);
                 if (DbEvent != null)
                 {
-                    return new CompareEvent(DbEvent, new EventConflict(Database.EventType.New, Database.EventType.New), true);
+                    return new CompareEvent(DbEvent, new EventConflict(EventType.New, EventType.New), true);
                 }
             }
 
@@ -242,10 +242,10 @@ namespace SyncLib.Syncing
                     nodesToHandle.Push(nodes[i]);
                 }
 
-                ClientEventInfo clientEvent = new ClientEventInfo(Replica.EventType.DataUpdated, nodes[i].Type)
+                ClientEventInfo clientEvent = new ClientEventInfo(EventType.DataUpdated, nodes[i].Type)
                 {
                     Path = nodes[i].RelativePath,
-                    EventType = LogicalTimestamp.EventType.New,
+                    EventType = EventType.New,
                     SyncDirection = SyncDirection.TwoWay,
                     SyncType = pType,
                     HighPriority = false,
@@ -445,7 +445,7 @@ namespace SyncLib.Syncing
         {
             List<Event> events = new List<Event>();
 
-            if (pEvent.GetEventType() == LogicalTimestamp.EventType.Deleted)
+            if (pEvent.GetEventType() == EventType.Deleted)
             {
                 var nodes = pEvent.GetSyncType() == SyncPathType.LocalChange ? _remoteReplica.GetNodes(pEvent.Path) : _localReplica.GetNodes(pEvent.Path);
 
@@ -471,7 +471,7 @@ namespace SyncLib.Syncing
                     }
                 }
             }
-            else if (pEvent.GetEventType() == LogicalTimestamp.EventType.New)
+            else if (pEvent.GetEventType() == EventType.New)
             {
                 var nodes = pEvent.GetSyncType() == SyncPathType.LocalChange ? _localReplica.GetNodes(pEvent.Path) : _remoteReplica.GetNodes(pEvent.Path);
 
@@ -662,9 +662,9 @@ namespace SyncLib.Syncing
 
             if (firstType != sndType)
             {
-                if (firstAction == LogicalTimestamp.EventType.Deleted && firstType == NodeType.Directory)
+                if (firstAction == EventType.Deleted && firstType == NodeType.Directory)
                     return 1;
-                if (sndAction == LogicalTimestamp.EventType.Deleted && sndType == NodeType.Directory)
+                if (sndAction == EventType.Deleted && sndType == NodeType.Directory)
                     return -1;
                 return firstType != NodeType.File ? -1 : 1;
             }
@@ -684,11 +684,11 @@ namespace SyncLib.Syncing
             {
              //Order
              //Possible events
-                { LogicalTimestamp.EventType.New, 0 },
-                { LogicalTimestamp.EventType.DataUpdated, 1 },
-                { LogicalTimestamp.EventType.PropertiesUpdated, 2 },
-                { LogicalTimestamp.EventType.Deleted, 3 },
-                { LogicalTimestamp.EventType.Conflict, 4 },
+                { EventType.New, 0 },
+                { EventType.DataUpdated, 1 },
+                { EventType.PropertiesUpdated, 2 },
+                { EventType.Deleted, 3 },
+                { EventType.Conflict, 4 },
             };
 
             int firstVal;
@@ -703,7 +703,7 @@ namespace SyncLib.Syncing
             int result = expectedResult[firstVal, sndVal];
             if (result == 0) // events are equal, check directory structure
             {
-                int directoryOrderStructureComp = firstType == NodeType.Directory && firstAction == LogicalTimestamp.EventType.Deleted ? -1 : 1;
+                int directoryOrderStructureComp = firstType == NodeType.Directory && firstAction == EventType.Deleted ? -1 : 1;
 
                 if (firstLen > sndLen)
                 {
@@ -718,33 +718,33 @@ namespace SyncLib.Syncing
             return result;
         }
 
-        public static LogicalTimestamp.EventType GetConflictEventType(LogicalTimestamp.EventType localEventType, LogicalTimestamp.EventType remoteEventType)
+        public static EventType GetConflictEventType(EventType localEventType, EventType remoteEventType)
         {
             if (localEventType == remoteEventType)
             {
                 return localEventType;
             }
-            if (localEventType == LogicalTimestamp.EventType.New || remoteEventType == LogicalTimestamp.EventType.New)
+            if (localEventType == EventType.New || remoteEventType == EventType.New)
             {
-                return LogicalTimestamp.EventType.New;
+                return EventType.New;
             }
-            if (localEventType == LogicalTimestamp.EventType.DataUpdated || remoteEventType == LogicalTimestamp.EventType.DataUpdated)
+            if (localEventType == EventType.DataUpdated || remoteEventType == EventType.DataUpdated)
             {
-                return LogicalTimestamp.EventType.DataUpdated;
+                return EventType.DataUpdated;
             }
-            if (localEventType == LogicalTimestamp.EventType.Deleted || remoteEventType == LogicalTimestamp.EventType.Deleted)
+            if (localEventType == EventType.Deleted || remoteEventType == EventType.Deleted)
             {
-                return LogicalTimestamp.EventType.Deleted;
+                return EventType.Deleted;
             }
-            if (localEventType == LogicalTimestamp.EventType.PropertiesUpdated || remoteEventType == LogicalTimestamp.EventType.PropertiesUpdated)
+            if (localEventType == EventType.PropertiesUpdated || remoteEventType == EventType.PropertiesUpdated)
             {
-                return LogicalTimestamp.EventType.PropertiesUpdated;
+                return EventType.PropertiesUpdated;
             }
-            if (localEventType == LogicalTimestamp.EventType.FailedPath || remoteEventType == LogicalTimestamp.EventType.FailedPath)
+            if (localEventType == EventType.FailedPath || remoteEventType == EventType.FailedPath)
             {
-                return LogicalTimestamp.EventType.FailedPath;
+                return EventType.FailedPath;
             }
-            return LogicalTimestamp.EventType.New;
+            return EventType.New;
         }
         #endregion
     }

@@ -1,6 +1,6 @@
 using DB;
 using DB.Context;
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 
 namespace SyncLib.Database
 {

@@ -28,7 +28,7 @@ namespace SyncLib.Messaging
             _objNotificationServer.Start();
         }
 
-        private static void _objSyncServer_clientConnected(MessageHandler pClient)
+        private static void _objSyncServer_clientConnected(SSLTcpLib.Server.MessageHandler pClient)
         {
             if (_blnShuttingDown)
                 return;

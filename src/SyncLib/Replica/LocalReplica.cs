@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using SyncLib.Archive;
 using SyncLib.Database;
-using SyncLib.Exceptions;
 using SyncLib.Messaging.Enum;
 using SyncLib.Node;
 using SyncLib.Utilities;
@@ -19,7 +18,7 @@ using NomadeskLibrsync;
 
 namespace SyncLib.Replica
 {
-    public class FileSystemHelper
+    public class FileSystemHelper : IFileSystemActions
     {
         private string TempDirectoryPath { get; set; }
         private ILocalReplica Replica { get; set; }
@@ -32,6 +31,13 @@ namespace SyncLib.Replica
             TempDirectoryPath = pReplica.TempDirectoryPath;
             CreateTempDirectoryFolderIfNonExists();
         }
+        public Tuple<bool, string> SyncRequest(string pWorkspaceName)
+        {
+            if (!Directory.Exists(Replica.Root.Path))
+                return new Tuple<bool, string>(false, $"The folder of workspace {pWorkspaceName} does not exist: {Replica.Root.Path}");
+            return new Tuple<bool, string>(true, pWorkspaceName);
+        }
+
         public byte[] GetFile(IFileNode pNode, long pStartByte, long pEndByte)
         {
             var buffer = new byte[pEndByte - pStartByte];

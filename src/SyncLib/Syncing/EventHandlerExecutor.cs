@@ -93,7 +93,7 @@ namespace SyncLib.Syncing
 
         private void AddHandlerToCorrectList(ISyncHandler handler, ICompareEvent compareEvent)
         {
-            if (compareEvent.Event.GetSyncType() == SyncPathType.Unknown)
+            if (compareEvent.Event.GetSyncType() == SyncPathType.FailedPath)
             {
                 throw new ArgumentException($"Sync type from event {compareEvent.Event.Path} is Failed Path");
             }

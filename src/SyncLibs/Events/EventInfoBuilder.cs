@@ -1,3 +1,4 @@
+using SyncLib.Database;
 using DB.Entity;
 using Unity.Resolution;
 using SyncLib.Ioc;

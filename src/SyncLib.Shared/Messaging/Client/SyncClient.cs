@@ -33,7 +33,7 @@ namespace SyncLib.Messaging
         public int Port { get { return _objClient.Port; } }
         public IPEndPoint UserEndPoint { get { return _objServer.Context.UserEndPoint; } }
 
-        private MessageHandler _objServer;
+        private SSLTcpLib.Server.MessageHandler _objServer;
         private SSLTcpClient _objClient;
         private KeepAliveMonitor _objKeepAliveMonitor;
 
@@ -63,7 +63,7 @@ namespace SyncLib.Messaging
             AuthContext = new AuthContext(this);
         }
 
-        public SyncClient(MessageHandler pConnection) : this()
+        public SyncClient(SSLTcpLib.Server.MessageHandler pConnection) : this()
         {
             Status = (pConnection.State == WebSocketState.Open ? ConnectionStatus.Connected : ConnectionStatus.Disconnected);
 
@@ -71,13 +71,13 @@ namespace SyncLib.Messaging
 
             StartKeepAliveMonitor();
 
-            _objServer.clientDisconnected += delegate(MessageHandler pClient)
+            _objServer.clientDisconnected += delegate(SSLTcpLib.Server.MessageHandler pClient)
             {
                 Close();
                 Log.Info("Server raised clientDisconnected event: Closed the connection.");
             };
 
-            _objServer.dataReceived += delegate(MessageHandler pClient, byte[] pData)
+            _objServer.dataReceived += delegate(SSLTcpLib.Server.MessageHandler pClient, byte[] pData)
             {
                 HandleDataReceived(pData);
             };

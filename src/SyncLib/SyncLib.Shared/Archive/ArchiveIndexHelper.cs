@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 using System.IO;
 using System.Linq;
 using DB;
@@ -79,7 +79,7 @@ namespace SyncLib.Archive
 
             UpdatingPaths = new List<string>();
 
-            var logger = SynclibContainer.Get().Resolve<IArchiveDataFactory>(new ResolverOverride[] { new ParameterOverrides { { "nmsa", Replica.WorkspaceName } } });
+            var logger = SynclibContainer.Get().Resolve<IArchiveDataFactory>(new ParameterOverrides { { "nmsa", Replica.WorkspaceName } });
             SyncLog = logger.GetLog();
         }
 
@@ -268,10 +268,10 @@ namespace SyncLib.Archive
 
                 if (node.Path != Replica.Root.Path)
                 {
-                    using (var uowArchive = SynclibContainer.Get().Resolve<IArchiveUnitOfWork>("archive", new ResolverOverride[] 
-                                            { new ParameterOverrides 
+                    using (var uowArchive = SynclibContainer.Get().Resolve<IArchiveUnitOfWork>("archive", 
+                                            new ParameterOverrides 
                                                 { { "databaseInfo", DbInfo },
-                                                  { "nmsa", Replica.WorkspaceName } } }))
+                                                  { "nmsa", Replica.WorkspaceName } }))
                     {
                         var archiveNode = Archive.GetNode(node.RelativePath);
                         if(!bFileOrDirExist)
@@ -305,10 +305,10 @@ namespace SyncLib.Archive
 
                 if(!bFileOrDirExist)
                 {
-                    using (var uowArchive = SynclibContainer.Get().Resolve<IArchiveUnitOfWork>("archive", new ResolverOverride[] 
-                                            { new ParameterOverrides 
+                    using (var uowArchive = SynclibContainer.Get().Resolve<IArchiveUnitOfWork>("archive", 
+                                            new ParameterOverrides 
                                                 { { "databaseInfo", DbInfo },
-                                                  { "nmsa", Replica.WorkspaceName } } }))
+                                                  { "nmsa", Replica.WorkspaceName } }))
                     {
                         uowArchive.Nodes.DeleteTree(node.RelativePath, Replica.WorkspaceName);
                         uowArchive.Complete();
@@ -332,10 +332,10 @@ namespace SyncLib.Archive
                 //Save the non-existing nodes, deleted nodes and updated nodes.
                 if (nodeUpdates.Count > 0 || lstRemovedNodesArchive.Count > 0 || lstUpdates.Count > 0)
                 {
-                    using (var uowArchive = SynclibContainer.Get().Resolve<IArchiveUnitOfWork>("archive", new ResolverOverride[] 
-                                            { new ParameterOverrides 
+                    using (var uowArchive = SynclibContainer.Get().Resolve<IArchiveUnitOfWork>("archive", 
+                                            new ParameterOverrides 
                                                 { { "databaseInfo", DbInfo },
-                                                  { "nmsa", Replica.WorkspaceName } } }))
+                                                  { "nmsa", Replica.WorkspaceName } }))
                     {
                         var existingUpdatedNodes = new List<string>();
 

@@ -2,6 +2,7 @@ namespace SyncLib
 {
     public enum EventType
     {
+        Unknown = 0,
         Conflict = 1,
         DataUpdated,
         Deleted,

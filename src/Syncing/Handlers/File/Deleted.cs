@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyncLib.Diagnostics;
 using SyncLib.Database;
 using SyncLib.Messaging;
 using SyncLib.Replica;

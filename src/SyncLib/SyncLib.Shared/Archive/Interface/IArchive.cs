@@ -1,11 +1,11 @@
 using System.Collections.Generic;
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using SyncLib.Database;
 using SyncLib.Syncing;
 using SyncLib.Replica;
 using System;
-using DornevioLibrsync.DornevioFile;
+using NomadeskLibrsync.NomadeskFile;
 
 namespace SyncLib.Archive
 {
@@ -98,7 +98,7 @@ namespace SyncLib.Archive
 
         void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, Action LoadCompleted = null);
 
-        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, BraberiaFileDelta delta, Action LoadCompleted = null);
+        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, NmdFileDelta delta, Action LoadCompleted = null);
 
         void AddDirectory(IDirectoryNode pNode);
 

@@ -17,6 +17,10 @@ namespace SyncLib.Syncing.Local.Directory {
         public Conflict(ICompareEvent pEvent, ILocalReplica pLocal, IRemoteReplica pRemote, ILog syncLog) : base(pEvent, pLocal, pRemote, syncLog) {
         }
 
+        protected override SyncHandleResult Handle() {
+            throw new NotSupportedException();
+        }
+
         protected override void UpdateAvgTime(TimeSpan elapsedTime, bool finished) {
             if (finished) {
                 _LastHandleCompletionTimes.Add(elapsedTime);

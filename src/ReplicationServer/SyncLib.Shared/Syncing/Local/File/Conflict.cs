@@ -21,6 +21,11 @@ namespace SyncLib.Syncing.Local.File
         {
         }
 
+        protected override SyncHandleResult Handle()
+        {
+            throw new NotSupportedException();
+        }
+
         protected override void UpdateAvgTime(TimeSpan elapsedTime, bool finished) {
 
             if (finished) {

@@ -1,0 +1,8 @@
+using DB.Repository;
+
+namespace SyncLib.Database
+{
+    public interface IBackgroundTaskRepository : IRepository<BackgroundTask>
+    {
+    }
+}

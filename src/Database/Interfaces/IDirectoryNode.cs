@@ -1,0 +1,6 @@
+namespace SyncLib.Database
+{
+    public interface IDirectoryNode : INodeInfo
+    {
+    }
+}

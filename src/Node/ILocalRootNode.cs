@@ -1,0 +1,8 @@
+using SyncLib.Database;
+
+namespace SyncLib.Node
+{
+    public interface ILocalRootNode : IRootNode
+    {
+    }
+}

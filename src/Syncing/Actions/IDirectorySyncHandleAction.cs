@@ -1,0 +1,6 @@
+namespace SyncLib.Syncing
+{
+    public interface IDirectorySyncHandleAction : ISyncHandleAction
+    {
+    }
+}
