@@ -30,10 +30,14 @@ namespace SSLTcpLib.Client
         {
             HostName = pHostName;
             Port = pPort;
-            _Socket = new WebSocket("wss://" + pHostName + ":" + pPort + "/");
+            // a host given with its scheme ("ws://host") is reached that way, any other host over TLS
+            _Socket = new WebSocket((pHostName.Contains("://") ? pHostName : "wss://" + pHostName) + ":" + pPort + "/");
             _Socket.Log.Level = LogLevel.Fatal;
-            _Socket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
-            _Socket.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            if (_Socket.IsSecure)
+            {
+                _Socket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
+                _Socket.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            }
             if (pProxySettings != null && pProxySettings.Method == ProxyMethods.HTTP && !string.IsNullOrEmpty(pProxySettings.Host))
                 _Socket.SetProxy("http://" + pProxySettings.Host + ":" + pProxySettings.Port, pProxySettings.User, pProxySettings.Password);
             _Socket.OnOpen += (sender, e) => connected?.Invoke(this);

@@ -25,6 +25,7 @@ namespace SyncLib.Messaging
             _objSyncServer.clientConnected += _objSyncServer_clientConnected;
             _objSyncServer.Start();
             _objNotificationServer = new SSLTcpServer(IPAddress.Any, pServerPort);
+            _objNotificationServer.clientConnected += _objSyncServer_clientConnected;
             _objNotificationServer.Start();
         }
 

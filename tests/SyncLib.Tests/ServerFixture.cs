@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using SyncLib.Messaging;
+using SyncLib.Messaging.Enum;
+using SyncLib.Server;
+using Xunit;
+
+namespace SyncLib.Tests
+{
+    /// <summary>
+    /// One server for the whole test run (SyncServer is static), started through the server program's
+    /// wiring on free loopback ports with a certificate made here
+    /// </summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        public ServerSettings Settings { get; }
+
+        public ServerFixture()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "synclib-server-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            using (var key = RSA.Create(2048))
+            {
+                var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+                File.WriteAllBytes(Path.Combine(folder, "server.pfx"), certificate.Export(X509ContentType.Pfx, "secret"));
+            }
+            Settings = new ServerSettings
+            {
+                SyncPort = FreePort(),
+                NotificationPort = FreePort(),
+                CertificatePath = Path.Combine(folder, "server.pfx"),
+                CertificatePassword = "secret",
+                DataPath = Path.Combine(folder, "data")
+            };
+            TestReplica.SetUpContainer();
+            ServerProgram.Start(Settings);
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// A client connected to the sync port (or, with pNotification, to the plain notification port)
+        /// </summary>
+        public SyncClient Connect(string pLocationId = null, bool pNotification = false)
+        {
+            var client = new SyncClient();
+            var info = new ClientInfo(pLocationId ?? Guid.NewGuid().ToString(), new Version(1, 0), pNotification ? LocationType.Server : LocationType.Desktop, "test");
+            if (pNotification)
+                client.ConnectAsync("ws://127.0.0.1", Settings.NotificationPort, info, null);
+            else
+                client.ConnectAsync("127.0.0.1", Settings.SyncPort, info, null);
+            TestReplica.WaitFor(() => client.Status == ConnectionStatus.Connected);
+            return client;
+        }
+
+        public void Dispose()
+        {
+            ServerProgram.Stop();
+        }
+    }
+
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+}

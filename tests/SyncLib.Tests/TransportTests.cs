@@ -1,0 +1,66 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using SyncLib.Messaging;
+using SyncLib.Messaging.Enum;
+using Xunit;
+using Req = SyncLib.Messaging.Messages.Request;
+using Res = SyncLib.Messaging.Messages.Response;
+
+namespace SyncLib.Tests
+{
+    [Collection("server")]
+    public class TransportTests
+    {
+        private readonly ServerFixture _Server;
+
+        public TransportTests(ServerFixture pServer)
+        {
+            _Server = pServer;
+        }
+
+        private static SyncClient OnServer(string pLocationId)
+        {
+            return SyncServer._lstClients.Cast<SyncClient>().FirstOrDefault(c => c.ClientInfo != null && c.ClientInfo.ID == pLocationId);
+        }
+
+        [Fact]
+        public void AClientConnectsPingsAndCloses()
+        {
+            string locationId = Guid.NewGuid().ToString();
+            bool connected = false;
+            var client = new SyncClient();
+            client.connected += c => connected = true;
+            client.ConnectAsync("127.0.0.1", _Server.Settings.SyncPort, new ClientInfo(locationId, new Version(2, 1), LocationType.Desktop, "desk"), null);
+            TestReplica.WaitFor(() => connected && client.Status == ConnectionStatus.Connected);
+
+            var onServer = OnServer(locationId);
+            Assert.NotNull(onServer);
+            Assert.Equal("desk", onServer.ClientInfo.Name);
+            Assert.Equal(new Version(2, 1), onServer.ClientInfo.Version);
+            Assert.Equal(Guid.Parse(locationId), onServer.ID);
+
+            var ping = new Req.Ping();
+            var pong = client.Request<Res.Pong>(ping).Result;
+            Assert.Equal(ping.ID, pong.ID);
+            Assert.Equal(ResponseCode.Success, pong.Status);
+
+            bool disconnected = false;
+            client.disconnected += c => disconnected = true;
+            client.Close();
+            TestReplica.WaitFor(() => disconnected && OnServer(locationId) == null);
+            Assert.Equal(ConnectionStatus.Disconnected, client.Status);
+        }
+
+        [Fact]
+        public void ARequestWithoutActionIsAnsweredWithAnError()
+        {
+            var client = _Server.Connect();
+            var started = DateTime.Now;
+            var failure = Assert.Throws<AggregateException>(() => client.Request<Res.SyncAllowed>(new Req.SyncAllowed(Guid.NewGuid(), "ws")).Wait());
+            Assert.Equal(ResponseCode.Error, Assert.IsType<SyncException>(failure.InnerException).Code);
+            Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(10));
+            client.Close();
+        }
+    }
+}
