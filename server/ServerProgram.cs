@@ -10,8 +10,12 @@ using log4net.Config;
 using log4net.Core;
 using log4net.Layout;
 using log4net.Repository.Hierarchy;
+using DB.Context;
+using SyncLib.Database;
 using SyncLib.Ioc;
 using SyncLib.Messaging;
+using Unity;
+using Unity.Injection;
 
 namespace SyncLib.Server
 {
@@ -29,6 +33,7 @@ namespace SyncLib.Server
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
             using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; stop.Set(); });
+            SynclibContainer.Setup(() => CreateContainer(settings));
             Start(settings);
             Log.Info($"Listening on sync port {settings.SyncPort} and notification port {settings.NotificationPort}");
             stop.Wait();
@@ -46,14 +51,56 @@ namespace SyncLib.Server
         }
 
         /// <summary>
-        /// Sets up the container, then starts SyncServer with the dispatcher on its messages
+        /// The server's container: the archive registrations with ServerEventInfo, and the DataOwnage database
+        /// </summary>
+        public static IUnityContainer CreateContainer(ServerSettings pSettings)
+        {
+            var container = SynclibContainer.CreateContainer<ServerEventInfo>(new List<string>());
+            RegisterDataOwnage(container, pSettings);
+            return container;
+        }
+
+        public static void RegisterDataOwnage(IUnityContainer pContainer, ServerSettings pSettings)
+        {
+            Directory.CreateDirectory(pSettings.DataPath);
+            var info = new SqliteInfo(Path.Combine(pSettings.DataPath, "dataownage.db"));
+            pContainer.RegisterType<IDataOwnageUnitOfWork, SqliteDataOwnageUnitOfWork>(new InjectionConstructor(info));
+        }
+
+        /// <summary>
+        /// Writes the settings' workspaces and ACLs into the DataOwnage database, then starts SyncServer
+        /// with the dispatcher on its messages
         /// </summary>
         public static void Start(ServerSettings pSettings)
         {
-            Directory.CreateDirectory(pSettings.DataPath);
-            SynclibContainer.Setup(() => SynclibContainer.CreateContainer<ServerEventInfo>(new List<string>()));
+            SignInService.SetAccounts(pSettings.Accounts);
+            WriteDataOwnage(pSettings);
             SyncServer.messageReceived += MessageHandler.Handle;
             SyncServer.Start(pSettings.SyncPort, pSettings.NotificationPort, pSettings.CertificatePath, pSettings.CertificatePassword);
+        }
+
+        private static void WriteDataOwnage(ServerSettings pSettings)
+        {
+            using (var uow = SynclibContainer.Get().Resolve<IDataOwnageUnitOfWork>())
+            {
+                foreach (var workspace in pSettings.Workspaces)
+                {
+                    Directory.CreateDirectory(workspace.Value);
+                    var row = uow.Workspaces.GetByName(workspace.Key);
+                    if (row == null)
+                        uow.Workspaces.Add(new Workspace { Name = workspace.Key, Path = workspace.Value, CreationDstamp = DateTime.Now });
+                    else
+                    {
+                        row.Path = workspace.Value;
+                        uow.Workspaces.Update(row);
+                    }
+                }
+                foreach (var acl in uow.Acls.GetAll())
+                    uow.Acls.Remove(acl);
+                foreach (var acl in pSettings.Acls)
+                    uow.Acls.Add(new Acl { AccountName = acl.AccountName, WorkspaceName = acl.WorkspaceName, AccessType = acl.AccessType, Path = acl.Path ?? "" });
+                uow.Complete();
+            }
         }
 
         public static void Stop()

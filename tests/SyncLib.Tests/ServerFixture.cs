@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -35,7 +36,14 @@ namespace SyncLib.Tests
                 NotificationPort = FreePort(),
                 CertificatePath = Path.Combine(folder, "server.pfx"),
                 CertificatePassword = "secret",
-                DataPath = Path.Combine(folder, "data")
+                DataPath = TestReplica.DataPath,
+                Accounts = new Dictionary<string, string> { { "alice", "alice-token" }, { "bob", "bob-token" } },
+                Workspaces = new Dictionary<string, string> { { "docs", Path.Combine(folder, "docs") }, { "other", Path.Combine(folder, "other") } },
+                Acls = new List<ServerSettings.AclSetting>
+                {
+                    new ServerSettings.AclSetting { AccountName = "alice", WorkspaceName = "docs", AccessType = "ReadWrite" },
+                    new ServerSettings.AclSetting { AccountName = "bob", WorkspaceName = "docs", AccessType = "ReadOnly" }
+                }
             };
             TestReplica.SetUpContainer();
             ServerProgram.Start(Settings);
@@ -62,6 +70,16 @@ namespace SyncLib.Tests
             else
                 client.ConnectAsync("127.0.0.1", Settings.SyncPort, info, null);
             TestReplica.WaitFor(() => client.Status == ConnectionStatus.Connected);
+            return client;
+        }
+
+        /// <summary>
+        /// A client of the sync port signed in with the account
+        /// </summary>
+        public SyncClient SignIn(string pAccount, string pLocationId = null)
+        {
+            var client = Connect(pLocationId);
+            client.Request<SyncLib.Messaging.Messages.Response.ACK>(new SyncLib.Messaging.Messages.Request.Auth(pAccount, pAccount + "-token")).Wait();
             return client;
         }
 

@@ -22,13 +22,24 @@ namespace SyncLib.Tests
         public string Root { get; }
         public FolderReplica Replica { get; }
 
+        /// <summary>The server's data folder of this test run</summary>
+        public static string DataPath { get; } = Path.Combine(Path.GetTempPath(), "synclib-data-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// The client program's container, with the server's DataOwnage database beside it
+        /// </summary>
         public static void SetUpContainer()
         {
             lock (_Setup)
             {
                 if (_IsSetUp)
                     return;
-                SynclibContainer.Setup(() => SynclibContainer.CreateContainer<ClientEventInfo>(new List<string> { "alice" }));
+                SynclibContainer.Setup(() =>
+                {
+                    var container = SynclibContainer.CreateContainer<ClientEventInfo>(new List<string> { "alice" });
+                    SyncLib.Server.ServerProgram.RegisterDataOwnage(container, new SyncLib.Server.ServerSettings { DataPath = DataPath });
+                    return container;
+                });
                 _IsSetUp = true;
             }
         }
