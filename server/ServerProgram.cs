@@ -14,6 +14,7 @@ using DB.Context;
 using SyncLib.Database;
 using SyncLib.Ioc;
 using SyncLib.Messaging;
+using SyncLib.Replica;
 using Unity;
 using Unity.Injection;
 
@@ -56,15 +57,19 @@ namespace SyncLib.Server
         public static IUnityContainer CreateContainer(ServerSettings pSettings)
         {
             var container = SynclibContainer.CreateContainer<ServerEventInfo>(new List<string>());
-            RegisterDataOwnage(container, pSettings);
+            RegisterServerData(container, pSettings);
             return container;
         }
 
-        public static void RegisterDataOwnage(IUnityContainer pContainer, ServerSettings pSettings)
+        /// <summary>
+        /// The DataOwnage database and the workspace replicas, under the settings' data folder
+        /// </summary>
+        public static void RegisterServerData(IUnityContainer pContainer, ServerSettings pSettings)
         {
             Directory.CreateDirectory(pSettings.DataPath);
             var info = new SqliteInfo(Path.Combine(pSettings.DataPath, "dataownage.db"));
             pContainer.RegisterType<IDataOwnageUnitOfWork, SqliteDataOwnageUnitOfWork>(new InjectionConstructor(info));
+            pContainer.RegisterInstance<ILocalReplicaFactory>(new WorkspaceReplicaFactory(pSettings.DataPath));
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace SyncLib.Tests
             ServerProgram.Start(Settings);
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

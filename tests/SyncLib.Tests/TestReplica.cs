@@ -37,7 +37,7 @@ namespace SyncLib.Tests
                 SynclibContainer.Setup(() =>
                 {
                     var container = SynclibContainer.CreateContainer<ClientEventInfo>(new List<string> { "alice" });
-                    SyncLib.Server.ServerProgram.RegisterDataOwnage(container, new SyncLib.Server.ServerSettings { DataPath = DataPath });
+                    SyncLib.Server.ServerProgram.RegisterServerData(container, new SyncLib.Server.ServerSettings { DataPath = DataPath });
                     return container;
                 });
                 _IsSetUp = true;
@@ -106,6 +106,34 @@ namespace SyncLib.Tests
                 tree.Add(relative, File.Exists(entry) ? new FileInfo(entry).Length : -1);
             }
             return tree;
+        }
+
+        /// <summary>
+        /// What a folder holds, as path to content hash ("" for a directory), leaving out what the filter leaves out
+        /// </summary>
+        public static SortedDictionary<string, string> Content(string pRoot, PathFilter pFilter = null)
+        {
+            var tree = new SortedDictionary<string, string>();
+            foreach (var entry in Directory.EnumerateFileSystemEntries(pRoot, "*", SearchOption.AllDirectories))
+            {
+                if (pFilter != null && pFilter.Filter(entry, true))
+                    continue;
+                tree.Add(PathHelper.NormalizeRelativePath(entry.Substring(pRoot.Length)), File.Exists(entry) ? HashCalculator.CalculateHashForFile(entry) : "");
+            }
+            return tree;
+        }
+
+        public SortedDictionary<string, string> Content() => Content(Root, Replica.PathFilter);
+
+        /// <summary>
+        /// Records local changes as the client program does: events first, then the index, here at once
+        /// the way the replica's index queue does it
+        /// </summary>
+        public void Changed(params (string Path, ReplicaEventType Type)[] pChanges)
+        {
+            var events = pChanges.Select(c => (IReplicaEvent)new ReplicaEvent(c.Path, Full(c.Path), c.Type)).ToList();
+            new EventHelper(Replica, Replica.DbInfo).CreateEvents(events);
+            Replica.Archive.StartIndex(PathOptimizer.optimizePaths(events));
         }
 
         public static void WaitFor(Func<bool> pCondition, int pSeconds = 20)

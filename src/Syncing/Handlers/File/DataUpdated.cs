@@ -61,12 +61,12 @@ namespace SyncLib.Syncing.Remote.File
                     if (config.RequiresRsync(localNode.Size, delta))
                     {
                         SyncLog.Info(string.Format("-----> Updating local file data {0} rsync", CompareEvent.Event.Path));
-                        LocalReplica.UpdateFileRsync(localNode, LocalReplica, delta, null);
+                        LocalReplica.UpdateFileRsync(remoteNode, RemoteReplica, delta, null);
                     }
                     else
                     {
                         SyncLog.Info(string.Format("-----> Updating local file data {0}", CompareEvent.Event.Path));
-                        LocalReplica.UpdateFile(localNode, LocalReplica, null);
+                        LocalReplica.UpdateFile(remoteNode, RemoteReplica, null);
                     }
                 }
                 else
