@@ -42,6 +42,11 @@ namespace SyncLib.Replica
             StartReadingQueue();
         }
 
+        /// <summary>
+        /// True while paths wait in the index queue or the archive is being indexed
+        /// </summary>
+        public bool IsIndexing => _queue.Count > 0 || Archive.IsUpdating;
+
         public override void LogSyncInfo(string info)
         {
             _SyncLog.Info(info);

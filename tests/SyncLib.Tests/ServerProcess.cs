@@ -23,6 +23,7 @@ namespace SyncLib.Tests
     public sealed class ServerProcess : IDisposable
     {
         private readonly Process _Process;
+        private volatile bool _Listening;
 
         public ServerSettings Settings { get; }
 
@@ -61,25 +62,11 @@ namespace SyncLib.Tests
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "SyncLib.Server.dll"));
             start.ArgumentList.Add(settingsFile);
             _Process = Process.Start(start);
-            _Process.OutputDataReceived += (sender, e) => { };
+            _Process.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.Contains("Listening on")) _Listening = true; };
             _Process.ErrorDataReceived += (sender, e) => { };
             _Process.BeginOutputReadLine();
             _Process.BeginErrorReadLine();
-            TestReplica.WaitFor(() => Listening(Settings.SyncPort), 60);
-        }
-
-        private static bool Listening(int pPort)
-        {
-            try
-            {
-                using var client = new TcpClient();
-                client.Connect(IPAddress.Loopback, pPort);
-                return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
+            TestReplica.WaitFor(() => _Listening, 60);
         }
 
         /// <summary>

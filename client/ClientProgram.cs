@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Core;
+using log4net.Layout;
+using log4net.Repository.Hierarchy;
+using SyncLib.Ioc;
+
+namespace SyncLib.Client
+{
+    /// <summary>
+    /// The sync client: keeps a folder in sync with a server workspace until Ctrl-C
+    /// </summary>
+    public static class ClientProgram
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length != 6 || !int.TryParse(args[1], out int port))
+            {
+                Console.Error.WriteLine("usage: SyncLib.Client <host> <port> <workspace> <folder> <account> <token>");
+                return 2;
+            }
+            var appender = new ConsoleAppender { Layout = new PatternLayout("%date %-5level %logger - %message%newline") };
+            appender.ActivateOptions();
+            var repository = LogManager.GetRepository(Assembly.GetExecutingAssembly());
+            BasicConfigurator.Configure(repository, appender);
+            ((Hierarchy)repository).Root.Level = Level.Info;
+
+            SynclibContainer.Setup(() => SynclibContainer.CreateContainer<ClientEventInfo>(new List<string> { args[4] }));
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+            using (new SyncFolder(args[0], port, args[2], args[3], args[4], args[5]))
+            {
+                stop.Wait();
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using DB.Context;
+using log4net;
+using SyncLib.Database;
+using SyncLib.Ioc;
+using SyncLib.Messaging;
+using SyncLib.Messaging.Enum;
+using SyncLib.Messaging.Messages;
+using SyncLib.Node;
+using SyncLib.Replica;
+using SyncLib.Syncing;
+using SyncLib.Utilities;
+using Unity;
+using Unity.Resolution;
+using Req = SyncLib.Messaging.Messages.Request;
+using Res = SyncLib.Messaging.Messages.Response;
+
+namespace SyncLib.Client
+{
+    /// <summary>
+    /// Keeps a folder in sync with a server workspace: the folder's replica, kept by a file system watcher,
+    /// and a connection that is signed in and subscribed to the workspace. It syncs at start, after local
+    /// changes settle and on each WorkspaceUpdated event, and answers the server's requests during a sync.
+    /// </summary>
+    public sealed class SyncFolder : IDisposable
+    {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(SyncFolder));
+
+        /// <summary>How long local changes must rest before a sync starts</summary>
+        public static TimeSpan SettleTime { get; set; } = TimeSpan.FromSeconds(1);
+
+        private readonly FolderReplica _Replica;
+        private readonly SyncClient _Client;
+        private readonly FileSystemWatcher _Watcher;
+        private readonly EventHelper _EventHelper;
+        private readonly AutoResetEvent _SyncWanted = new AutoResetEvent(true);
+        private readonly Thread _SyncThread;
+        private readonly List<IReplicaEvent> _Deferred = new List<IReplicaEvent>();
+        private volatile bool _Stopping;
+        private bool _Syncing;
+        private DateTime _LastLocalChange = DateTime.MinValue;
+
+        public string Folder { get; }
+
+        /// <summary>The result of the last sync</summary>
+        public SyncResult? LastResult { get; private set; }
+
+        public SyncFolder(string pHost, int pPort, string pWorkspaceName, string pFolder, string pAccount, string pToken)
+        {
+            Folder = PathHelper.NormalizeAbsolutePath(Path.GetFullPath(pFolder));
+            string meta = Path.Combine(Folder, ".synclib");
+            Directory.CreateDirectory(meta);
+            string archive = Path.Combine(meta, "archive.db");
+            var info = new SqliteInfo(archive);
+            _Replica = new FolderReplica(new LocalReplicaInitializer
+            {
+                LocationId = GetLocationId(info),
+                Root = new DirectoryInfo(Folder),
+                WorkspaceName = pWorkspaceName,
+                Info = info,
+                Filter = new PathFilter(Folder, meta, archive),
+                TempDirectoryPath = meta
+            });
+            _EventHelper = new EventHelper(_Replica, info);
+
+            _Client = new SyncClient();
+            _Client.messageReceived += OnMessageReceived;
+            _Client.ConnectAsync(pHost, pPort, new ClientInfo(_Replica.LocationId.ToString(), typeof(SyncFolder).Assembly.GetName().Version, LocationType.Desktop, Environment.MachineName), null);
+            for (int i = 0; i < 300 && _Client.Status != ConnectionStatus.Connected; i++)
+                Thread.Sleep(100);
+            if (_Client.Status != ConnectionStatus.Connected)
+                throw new IOException($"Could not connect to {pHost}:{pPort}");
+            _Client.Request<Res.ACK>(new Req.Auth(pAccount, pToken)).Wait();
+            var subscribed = _Client.Subscribe(new SyncLib.Messaging.Messages.Events.Subscribe.WorkspaceUpdated(pWorkspaceName, "")).Result;
+            if (subscribed.Status != ResponseCode.Success)
+                throw new SyncException(subscribed.Status, "Subscribing to workspace " + pWorkspaceName + " failed");
+
+            _Watcher = new FileSystemWatcher(Folder) { IncludeSubdirectories = true };
+            _Watcher.Created += (sender, e) => OnLocalChange(e.FullPath, ReplicaEventType.New);
+            _Watcher.Changed += (sender, e) => OnLocalChange(e.FullPath, ReplicaEventType.DataUpdated);
+            _Watcher.Deleted += (sender, e) => OnLocalChange(e.FullPath, ReplicaEventType.Deleted);
+            _Watcher.Renamed += (sender, e) =>
+            {
+                OnLocalChange(e.OldFullPath, ReplicaEventType.Deleted);
+                OnLocalChange(e.FullPath, ReplicaEventType.New);
+            };
+            _Watcher.EnableRaisingEvents = true;
+
+            _Replica.IndexFullArchive();
+            _SyncThread = new Thread(SyncLoop) { IsBackground = true, Name = "Sync " + pWorkspaceName };
+            _SyncThread.Start();
+        }
+
+        /// <summary>
+        /// The location id of this folder, kept in its archive so that a restart is the same location
+        /// </summary>
+        private static Guid GetLocationId(IDbInfo pInfo)
+        {
+            using (var archive = SynclibContainer.Get().Resolve<IArchiveUnitOfWork>("base", new ParameterOverride("databaseInfo", pInfo)))
+            {
+                var setting = archive.Settings.GetByName("LocationId");
+                if (setting != null)
+                    return Guid.Parse(setting.Value);
+                var id = Guid.NewGuid();
+                archive.Settings.SetByName("LocationId", id);
+                archive.Complete();
+                return id;
+            }
+        }
+
+        private void OnMessageReceived(ISyncClient pClient, Message pMessage)
+        {
+            if (pMessage is SyncLib.Messaging.Messages.Events.Event.WorkspaceUpdated updated)
+            {
+                Log.Info("Workspace " + updated.WorkspaceName + " was updated by " + updated.LocationID);
+                _SyncWanted.Set();
+            }
+            else
+            {
+                MessageHandler.Handle(pClient, pMessage);
+            }
+        }
+
+        private void OnLocalChange(string pFullPath, ReplicaEventType pType)
+        {
+            if (_Replica.PathFilter.Filter(pFullPath, true))
+                return;
+            if (pType == ReplicaEventType.DataUpdated && Directory.Exists(pFullPath))
+                return;
+            string relative = PathHelper.NormalizeRelativePath(pFullPath.Substring(Folder.Length));
+            lock (_Deferred)
+            {
+                _Deferred.Add(new ReplicaEvent(relative, pFullPath, pType));
+                if (!_Syncing)
+                    CreateEvents();
+            }
+        }
+
+        /// <summary>
+        /// Hands the changes seen to the event archive and the index queue. A change that the archive already
+        /// holds was made by a sync, not in the folder: while a sync runs, changes wait for it to end.
+        /// </summary>
+        private void CreateEvents()
+        {
+            var events = _Deferred.FindAll(e => !MadeBySync(e));
+            _Deferred.Clear();
+            if (events.Count == 0)
+                return;
+            _EventHelper.CreateEvents(events);
+            _Replica.AddPathsToQueue(events);
+            _LastLocalChange = DateTime.Now;
+            _SyncWanted.Set();
+        }
+
+        private bool MadeBySync(IReplicaEvent pEvent)
+        {
+            var archived = _Replica.GetNode(pEvent.Path);
+            if (pEvent.EventType == ReplicaEventType.Deleted)
+                return archived == null;
+            if (archived == null)
+                return false;
+            if (archived.Type == NodeType.Directory)
+                return Directory.Exists(pEvent.FullPath);
+            return File.Exists(pEvent.FullPath) && new LocalFileNode(_Replica.Root.Root, new FileInfo(pEvent.FullPath)).Equals((IFileNode)archived);
+        }
+
+        private void SyncLoop()
+        {
+            while (!_Stopping)
+            {
+                _SyncWanted.WaitOne();
+                // let local changes settle and the index queue run dry
+                while (!_Stopping && (DateTime.Now - _LastLocalChange < SettleTime || _Replica.IsIndexing))
+                    Thread.Sleep(100);
+                if (_Stopping)
+                    break;
+                lock (_Deferred)
+                    _Syncing = true;
+                try
+                {
+                    LastResult = new SyncRun(_Replica, _Client).Run();
+                }
+                catch (Exception e)
+                {
+                    Log.Error("Sync failed", e);
+                }
+                lock (_Deferred)
+                {
+                    _Syncing = false;
+                    CreateEvents();
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            _Stopping = true;
+            _SyncWanted.Set();
+            _Watcher.Dispose();
+            _SyncThread.Join(TimeSpan.FromMinutes(1));
+            _Replica.Close(true);
+            _Client.Close();
+        }
+    }
+}
