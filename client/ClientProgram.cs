@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Threading;
-using log4net;
-using log4net.Appender;
-using log4net.Config;
 using log4net.Core;
-using log4net.Layout;
-using log4net.Repository.Hierarchy;
 using SyncLib.Ioc;
+using SyncLib.Utilities;
 
 namespace SyncLib.Client
 {
@@ -24,11 +19,7 @@ namespace SyncLib.Client
                 Console.Error.WriteLine("usage: SyncLib.Client <host> <port> <workspace> <folder> <account> <token>");
                 return 2;
             }
-            var appender = new ConsoleAppender { Layout = new PatternLayout("%date %-5level %logger - %message%newline") };
-            appender.ActivateOptions();
-            var repository = LogManager.GetRepository(Assembly.GetExecutingAssembly());
-            BasicConfigurator.Configure(repository, appender);
-            ((Hierarchy)repository).Root.Level = Level.Info;
+            ConsoleLog.Configure(Level.Info);
 
             SynclibContainer.Setup(() => SynclibContainer.CreateContainer<ClientEventInfo>(new List<string> { args[4] }));
             var stop = new ManualResetEventSlim();

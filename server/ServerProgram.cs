@@ -1,20 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using log4net;
-using log4net.Appender;
-using log4net.Config;
 using log4net.Core;
-using log4net.Layout;
-using log4net.Repository.Hierarchy;
 using DB.Context;
 using SyncLib.Database;
 using SyncLib.Ioc;
 using SyncLib.Messaging;
 using SyncLib.Replica;
+using SyncLib.Utilities;
 using Unity;
 using Unity.Injection;
 
@@ -29,7 +25,7 @@ namespace SyncLib.Server
 
         public static int Main(string[] args)
         {
-            ConfigureLogging(Level.Info);
+            ConsoleLog.Configure(Level.Info);
             var settings = ServerSettings.Load(args.Length > 0 ? args[0] : "server.json");
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
@@ -40,15 +36,6 @@ namespace SyncLib.Server
             stop.Wait();
             Stop();
             return 0;
-        }
-
-        public static void ConfigureLogging(Level pLevel)
-        {
-            var appender = new ConsoleAppender { Layout = new PatternLayout("%date %-5level %logger - %message%newline") };
-            appender.ActivateOptions();
-            var repository = LogManager.GetRepository(Assembly.GetExecutingAssembly());
-            BasicConfigurator.Configure(repository, appender);
-            ((Hierarchy)repository).Root.Level = pLevel;
         }
 
         /// <summary>

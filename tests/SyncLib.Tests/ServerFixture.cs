@@ -24,12 +24,7 @@ namespace SyncLib.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "synclib-server-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            using (var key = RSA.Create(2048))
-            {
-                var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
-                File.WriteAllBytes(Path.Combine(folder, "server.pfx"), certificate.Export(X509ContentType.Pfx, "secret"));
-            }
+            MakeCertificate(Path.Combine(folder, "server.pfx"), "secret");
             Settings = new ServerSettings
             {
                 SyncPort = FreePort(),
@@ -47,6 +42,17 @@ namespace SyncLib.Tests
             };
             TestReplica.SetUpContainer();
             ServerProgram.Start(Settings);
+        }
+
+        /// <summary>
+        /// A self-signed certificate for localhost in a PKCS#12 file
+        /// </summary>
+        internal static void MakeCertificate(string pPath, string pPassword)
+        {
+            using var key = RSA.Create(2048);
+            var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            File.WriteAllBytes(pPath, certificate.Export(X509ContentType.Pfx, pPassword));
         }
 
         internal static int FreePort()

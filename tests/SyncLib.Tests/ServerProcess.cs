@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
 using SyncLib.Messaging;
 using SyncLib.Messaging.Enum;
@@ -34,12 +30,7 @@ namespace SyncLib.Tests
             TestReplica.SetUpContainer();
             string folder = Path.Combine(Path.GetTempPath(), "synclib-process-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            using (var key = RSA.Create(2048))
-            {
-                var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
-                File.WriteAllBytes(Path.Combine(folder, "server.pfx"), certificate.Export(X509ContentType.Pfx, "secret"));
-            }
+            ServerFixture.MakeCertificate(Path.Combine(folder, "server.pfx"), "secret");
             Settings = new ServerSettings
             {
                 SyncPort = ServerFixture.FreePort(),
