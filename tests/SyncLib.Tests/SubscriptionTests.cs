@@ -82,6 +82,8 @@ namespace SyncLib.Tests
             TestReplica.WaitFor(() => bobEvents.Count == 1);
             Thread.Sleep(300);
             Assert.Single(aliceEvents);
+            Assert.Equal(ResponseCode.Success, bob.UnSubscribe(new SyncLib.Messaging.Messages.Events.UnSubscribe.WorkspaceUpdated("docs", "")).Result.Status);
+            Assert.DoesNotContain(bob.ClientInfo.ID, Subscriptions());
             bob.Close();
             alice.Close();
             notifier.Close();

@@ -37,6 +37,11 @@ namespace SyncLib.Tests
             }
         }
 
+        /// <summary>
+        /// A change of the same size is seen by its time, which counts in whole seconds
+        /// </summary>
+        private static void Later(string pPath) => File.SetLastWriteTimeUtc(pPath, File.GetLastWriteTimeUtc(pPath).AddSeconds(2));
+
         private static byte[] RandomBytes(int pLength, int pSeed)
         {
             var bytes = new byte[pLength];
@@ -71,6 +76,7 @@ namespace SyncLib.Tests
             byte[] big = RandomBytes(200_000, 1);
             Array.Copy(RandomBytes(500, 2), 0, big, 100_000, 500);
             File.WriteAllBytes(alice.Test.Full("big.bin"), big);
+            Later(alice.Test.Full("big.bin"));
             File.Delete(alice.Test.Full(Path.Combine("dir", "a.txt")));
             alice.Test.Write(Path.Combine("newdir", "c.txt"), "c");
             alice.Test.Changed((Path.Combine("dir", "new.txt"), ReplicaEventType.New), ("readme.txt", ReplicaEventType.DataUpdated),
@@ -89,6 +95,7 @@ namespace SyncLib.Tests
             big = File.ReadAllBytes(bob.Test.Full("big.bin"));
             Array.Copy(RandomBytes(500, 3), 0, big, 50_000, 500);
             File.WriteAllBytes(bob.Test.Full("big.bin"), big);
+            Later(bob.Test.Full("big.bin"));
             Directory.Delete(bob.Test.Full("newdir"), true);
             bob.Test.Write(Path.Combine("dir", "sub", "d.txt"), "d");
             bob.Test.Changed(("big.bin", ReplicaEventType.DataUpdated), (Path.Combine("newdir", "c.txt"), ReplicaEventType.Deleted),
@@ -101,6 +108,7 @@ namespace SyncLib.Tests
 
             // a file changed on both sides: the client that syncs wins
             bob.Test.Write("readme.txt", "bob's words");
+            Later(bob.Test.Full("readme.txt"));
             bob.Test.Changed(("readme.txt", ReplicaEventType.DataUpdated));
             alice.Test.Write("readme.txt", "alice's words");
             alice.Test.Changed(("readme.txt", ReplicaEventType.DataUpdated));

@@ -53,13 +53,26 @@ namespace SyncLib.Tests
         }
 
         [Fact]
-        public void ARequestWithoutActionIsAnsweredWithAnError()
+        public void MessagesReachTheirActionsAndFailuresComeBack()
         {
             var client = _Server.Connect();
             var started = DateTime.Now;
             var failure = Assert.Throws<AggregateException>(() => client.Request<Res.SyncAllowed>(new Req.SyncAllowed(Guid.NewGuid(), "ws")).Wait());
             Assert.Equal(ResponseCode.Error, Assert.IsType<SyncException>(failure.InnerException).Code);
             Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(10));
+
+            // a failing action answers with the code of its failure
+            failure = Assert.Throws<AggregateException>(() => client.Request<Res.GetNode>(new Req.GetNode(Guid.NewGuid(), "a.txt", "docs")).Wait());
+            Assert.Equal(ResponseCode.SyncNotFound, Assert.IsType<SyncException>(failure.InnerException).Code);
+
+            // a notification is handed to its action, which logs it
+            var log = new log4net.Appender.MemoryAppender();
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(TransportTests).Assembly)).Root.AddAppender(log);
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(TransportTests).Assembly)).Configured = true;
+            string text = "note " + Guid.NewGuid();
+            client.Notify(new SyncLib.Messaging.Messages.Notification.Info(text));
+            TestReplica.WaitFor(() => log.GetEvents().Any(e => e.RenderedMessage == text));
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(TransportTests).Assembly)).Root.RemoveAppender(log);
             client.Close();
         }
     }
