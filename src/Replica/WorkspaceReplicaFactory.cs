@@ -45,7 +45,6 @@ namespace SyncLib.Replica
             string archive = GetArchivePath(pWorkspaceName, pLocationId);
             string temp = Path.Combine(_DataPath, "temp", MD5.Generate(pWorkspaceName), pLocationId);
             Directory.CreateDirectory(Path.GetDirectoryName(archive));
-            Directory.CreateDirectory(workspacePath);
             var replica = new WorkspaceReplica(new LocalReplicaInitializer
             {
                 LocationId = Guid.Parse(pLocationId),

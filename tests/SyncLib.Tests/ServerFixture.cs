@@ -65,29 +65,42 @@ namespace SyncLib.Tests
         }
 
         /// <summary>
-        /// A client connected to the sync port (or, with pNotification, to the plain notification port)
+        /// A client connected to the server at pHost:pPort, its other messages handed to pOnMessage
         /// </summary>
-        public SyncClient Connect(string pLocationId = null, bool pNotification = false)
+        internal static SyncClient Connect(string pHost, int pPort, ClientInfo pInfo, MessageReceived pOnMessage = null)
         {
             var client = new SyncClient();
-            var info = new ClientInfo(pLocationId ?? Guid.NewGuid().ToString(), new Version(1, 0), pNotification ? LocationType.Server : LocationType.Desktop, "test");
-            if (pNotification)
-                client.ConnectAsync("ws://127.0.0.1", Settings.NotificationPort, info, null);
-            else
-                client.ConnectAsync("127.0.0.1", Settings.SyncPort, info, null);
+            if (pOnMessage != null)
+                client.messageReceived += pOnMessage;
+            client.ConnectAsync(pHost, pPort, pInfo, null);
             TestReplica.WaitFor(() => client.Status == ConnectionStatus.Connected);
             return client;
         }
 
         /// <summary>
+        /// Signs the client in with the account and the token the settings give it
+        /// </summary>
+        internal static SyncClient Authenticate(SyncClient pClient, string pAccount)
+        {
+            pClient.Request<SyncLib.Messaging.Messages.Response.ACK>(new SyncLib.Messaging.Messages.Request.Auth(pAccount, pAccount + "-token")).Wait();
+            return pClient;
+        }
+
+        /// <summary>
+        /// A client connected to the sync port (or, with pNotification, to the plain notification port)
+        /// </summary>
+        public SyncClient Connect(string pLocationId = null, bool pNotification = false)
+        {
+            var info = new ClientInfo(pLocationId ?? Guid.NewGuid().ToString(), new Version(1, 0), pNotification ? LocationType.Server : LocationType.Desktop, "test");
+            return pNotification
+                ? Connect("ws://127.0.0.1", Settings.NotificationPort, info)
+                : Connect("127.0.0.1", Settings.SyncPort, info);
+        }
+
+        /// <summary>
         /// A client of the sync port signed in with the account
         /// </summary>
-        public SyncClient SignIn(string pAccount, string pLocationId = null)
-        {
-            var client = Connect(pLocationId);
-            client.Request<SyncLib.Messaging.Messages.Response.ACK>(new SyncLib.Messaging.Messages.Request.Auth(pAccount, pAccount + "-token")).Wait();
-            return client;
-        }
+        public SyncClient SignIn(string pAccount) => Authenticate(Connect(), pAccount);
 
         public void Dispose()
         {

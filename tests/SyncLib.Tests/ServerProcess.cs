@@ -49,14 +49,12 @@ namespace SyncLib.Tests
             string settingsFile = Path.Combine(folder, "server.json");
             File.WriteAllText(settingsFile, JsonConvert.SerializeObject(Settings));
             Settings = ServerSettings.Load(settingsFile);
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "SyncLib.Server.dll"));
             start.ArgumentList.Add(settingsFile);
             _Process = Process.Start(start);
             _Process.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.Contains("Listening on")) _Listening = true; };
-            _Process.ErrorDataReceived += (sender, e) => { };
             _Process.BeginOutputReadLine();
-            _Process.BeginErrorReadLine();
             TestReplica.WaitFor(() => _Listening, 60);
         }
 
@@ -65,12 +63,8 @@ namespace SyncLib.Tests
         /// </summary>
         public SyncClient SignIn(string pAccount, Guid pLocationId)
         {
-            var client = new SyncClient();
-            client.messageReceived += MessageHandler.Handle;
-            client.ConnectAsync("127.0.0.1", Settings.SyncPort, new ClientInfo(pLocationId.ToString(), new Version(1, 0), LocationType.Desktop, pAccount), null);
-            TestReplica.WaitFor(() => client.Status == ConnectionStatus.Connected);
-            client.Request<Res.ACK>(new Req.Auth(pAccount, pAccount + "-token")).Wait();
-            return client;
+            var info = new ClientInfo(pLocationId.ToString(), new Version(1, 0), LocationType.Desktop, pAccount);
+            return ServerFixture.Authenticate(ServerFixture.Connect("127.0.0.1", Settings.SyncPort, info, MessageHandler.Handle), pAccount);
         }
 
         public void Dispose()

@@ -95,30 +95,22 @@ namespace SyncLib.Tests
         /// <summary>
         /// What the folder holds, leaving out the replica's own folder, in the form of ArchiveTree
         /// </summary>
-        public SortedDictionary<string, long> FolderTree()
-        {
-            var tree = new SortedDictionary<string, long>();
-            foreach (var entry in Directory.EnumerateFileSystemEntries(Root, "*", SearchOption.AllDirectories))
-            {
-                if (Replica.PathFilter.Filter(entry, true))
-                    continue;
-                string relative = PathHelper.NormalizeRelativePath(entry.Substring(Root.Length));
-                tree.Add(relative, File.Exists(entry) ? new FileInfo(entry).Length : -1);
-            }
-            return tree;
-        }
+        public SortedDictionary<string, long> FolderTree() =>
+            Walk(Root, Replica.PathFilter, entry => File.Exists(entry) ? new FileInfo(entry).Length : -1);
 
         /// <summary>
         /// What a folder holds, as path to content hash ("" for a directory), leaving out what the filter leaves out
         /// </summary>
-        public static SortedDictionary<string, string> Content(string pRoot, PathFilter pFilter = null)
+        public static SortedDictionary<string, string> Content(string pRoot, PathFilter pFilter = null) =>
+            Walk(pRoot, pFilter, entry => File.Exists(entry) ? HashCalculator.CalculateHashForFile(entry) : "");
+
+        private static SortedDictionary<string, T> Walk<T>(string pRoot, PathFilter pFilter, Func<string, T> pValue)
         {
-            var tree = new SortedDictionary<string, string>();
+            var tree = new SortedDictionary<string, T>();
             foreach (var entry in Directory.EnumerateFileSystemEntries(pRoot, "*", SearchOption.AllDirectories))
             {
-                if (pFilter != null && pFilter.Filter(entry, true))
-                    continue;
-                tree.Add(PathHelper.NormalizeRelativePath(entry.Substring(pRoot.Length)), File.Exists(entry) ? HashCalculator.CalculateHashForFile(entry) : "");
+                if (pFilter == null || !pFilter.Filter(entry, true))
+                    tree.Add(PathHelper.NormalizeRelativePath(entry.Substring(pRoot.Length)), pValue(entry));
             }
             return tree;
         }

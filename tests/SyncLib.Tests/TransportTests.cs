@@ -67,12 +67,13 @@ namespace SyncLib.Tests
 
             // a notification is handed to its action, which logs it
             var log = new log4net.Appender.MemoryAppender();
-            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(TransportTests).Assembly)).Root.AddAppender(log);
-            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(TransportTests).Assembly)).Configured = true;
+            var repository = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(TransportTests).Assembly);
+            repository.Root.AddAppender(log);
+            repository.Configured = true;
             string text = "note " + Guid.NewGuid();
             client.Notify(new SyncLib.Messaging.Messages.Notification.Info(text));
             TestReplica.WaitFor(() => log.GetEvents().Any(e => e.RenderedMessage == text));
-            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(TransportTests).Assembly)).Root.RemoveAppender(log);
+            repository.Root.RemoveAppender(log);
             client.Close();
         }
     }
