@@ -1,8 +1,11 @@
-// Stand-in for the SSLTcpLib transport (not served by any registry), written over WebSocketSharp-netstandard:
-// a TLS client connection that accepts the server's self-signed certificate.
-using System.Security.Authentication;
+// Stand-in for the SSLTcpLib transport (not served by any registry), written over .NET's own ClientWebSocket:
+// a TLS client connection that accepts the server's self-signed certificate; a whole message is read before it is handed on.
+using System;
+using System.Net;
+using System.Net.WebSockets;
 using System.Threading.Tasks;
-using WebSocketSharp;
+using ProxyMethods = WebSocketSharp.ProxyMethods;
+using ProxySettings = WebSocketSharp.ProxySettings;
 
 namespace SSLTcpLib.Client
 {
@@ -14,7 +17,8 @@ namespace SSLTcpLib.Client
 
     public class SSLTcpClient
     {
-        private WebSocket _Socket;
+        private ClientWebSocket _Socket;
+        private readonly object _SendLock = new object();
 
         public string HostName { get; private set; }
 
@@ -31,37 +35,54 @@ namespace SSLTcpLib.Client
             HostName = pHostName;
             Port = pPort;
             // a host given with its scheme ("ws://host") is reached that way, any other host over TLS
-            _Socket = new WebSocket((pHostName.Contains("://") ? pHostName : "wss://" + pHostName) + ":" + pPort + "/");
-            _Socket.Log.Level = LogLevel.Fatal;
-            if (_Socket.IsSecure)
-            {
-                _Socket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
-                _Socket.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
-            }
+            var uri = new Uri((pHostName.Contains("://") ? pHostName : "wss://" + pHostName) + ":" + pPort + "/");
+            var socket = _Socket = new ClientWebSocket();
+            socket.Options.RemoteCertificateValidationCallback = (sender, certificate, chain, errors) => true;
             if (pProxySettings != null && pProxySettings.Method == ProxyMethods.HTTP && !string.IsNullOrEmpty(pProxySettings.Host))
-                _Socket.SetProxy("http://" + pProxySettings.Host + ":" + pProxySettings.Port, pProxySettings.User, pProxySettings.Password);
-            _Socket.OnOpen += (sender, e) => connected?.Invoke(this);
-            _Socket.OnMessage += (sender, e) =>
+                socket.Options.Proxy = new WebProxy(pProxySettings.Host, pProxySettings.Port) { Credentials = new NetworkCredential(pProxySettings.User, pProxySettings.Password) };
+            Task.Run(async () =>
             {
-                if (e.IsBinary)
-                    dataReceived?.Invoke(this, e.RawData);
-            };
-            _Socket.OnClose += (sender, e) => disconnected?.Invoke(this);
-            // websocket-sharp's own ConnectAsync uses delegate BeginInvoke, which .NET does not support
-            var socket = _Socket;
-            Task.Run(() => socket.Connect());
+                try
+                {
+                    await socket.ConnectAsync(uri, default);
+                    connected?.Invoke(this);
+                    await WebSocketReader.ReadMessages(socket, pData => dataReceived?.Invoke(this, pData));
+                    if (socket.State == WebSocketState.CloseReceived)
+                        await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", default);
+                }
+                catch (Exception)
+                {
+                    // no connection, or it broke off: it ends below like a closed one
+                }
+                socket.Abort();
+                disconnected?.Invoke(this);
+            });
         }
 
         public void Send(byte[] pData)
         {
-            if (_Socket != null && _Socket.ReadyState == WebSocketState.Open)
-                _Socket.Send(pData);
+            try
+            {
+                lock (_SendLock)
+                {
+                    if (_Socket != null && _Socket.State == WebSocketState.Open)
+                        _Socket.SendAsync(pData, WebSocketMessageType.Binary, true, default).GetAwaiter().GetResult();
+                }
+            }
+            catch (Exception)
+            {
+                // a connection that broke off while sending ends in the read loop
+                _Socket.Abort();
+            }
         }
 
         public void Close()
         {
-            if (_Socket != null && _Socket.ReadyState == WebSocketState.Open)
-                _Socket.Close();
+            lock (_SendLock)
+            {
+                if (_Socket != null && _Socket.State == WebSocketState.Open)
+                    _Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", default).Wait();
+            }
         }
     }
 }

@@ -1,13 +1,19 @@
-// Stand-in for the SSLTcpLib transport (not served by any registry), written over WebSocketSharp-netstandard:
-// a listener (TLS with a PKCS#12 certificate, or plain) whose connections are MessageHandler sessions.
+// Stand-in for the SSLTcpLib transport (not served by any registry), written over .NET's own System.Net.WebSockets:
+// a TCP listener (TLS with a PKCS#12 certificate, or plain) that answers the WebSocket upgrade itself and whose
+// connections are MessageHandler sessions; a whole message is read before it is handed on.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
-using System.Reflection;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Security.Authentication;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Threading.Tasks;
-using WebSocketSharp;
-using WebSocketSharp.Server;
+using WebSocketContext = WebSocketSharp.Server.WebSocketContext;
 
 namespace SSLTcpLib.Server
 {
@@ -17,135 +23,215 @@ namespace SSLTcpLib.Server
 
     public delegate void DataReceived(MessageHandler pClient, byte[] pData);
 
-    public class MessageHandler : WebSocketBehavior
+    public class MessageHandler
     {
-        private readonly List<byte[]> _Pending = new List<byte[]>();
-        private DataReceived _DataReceived;
+        private readonly TcpClient _TcpClient;
+        private readonly WebSocket _Socket;
+        private readonly object _SendLock = new object();
 
-        internal SSLTcpServer Server { get; set; }
+        public string ID { get; } = Guid.NewGuid().ToString("N");
 
-        /// <summary>
-        /// Data that arrives before anyone listens is kept and handed to the first listener.
-        /// </summary>
-        public event DataReceived dataReceived
+        public WebSocketContext Context { get; }
+
+        public WebSocketSharp.WebSocketState State
         {
-            add
+            get
             {
-                List<byte[]> pending;
-                lock (_Pending)
+                switch (_Socket.State)
                 {
-                    _DataReceived += value;
-                    pending = new List<byte[]>(_Pending);
-                    _Pending.Clear();
+                    case WebSocketState.None:
+                    case WebSocketState.Connecting: return WebSocketSharp.WebSocketState.Connecting;
+                    case WebSocketState.Open: return WebSocketSharp.WebSocketState.Open;
+                    case WebSocketState.CloseSent:
+                    case WebSocketState.CloseReceived: return WebSocketSharp.WebSocketState.Closing;
+                    default: return WebSocketSharp.WebSocketState.Closed;
                 }
-                foreach (var data in pending)
-                    value(this, data);
-            }
-            remove
-            {
-                lock (_Pending)
-                    _DataReceived -= value;
             }
         }
+
+        public event DataReceived dataReceived;
 
         public event ClientDisconnected clientDisconnected;
 
-        protected override void OnOpen()
+        internal MessageHandler(TcpClient pTcpClient, WebSocket pSocket)
         {
-            // websocket-sharp hands a message that arrived before OnOpen ended on with delegate BeginInvoke, which
-            // .NET does not support (the connection is then dropped): such messages are taken from its queue
-            // here and kept for the first listener, and the connection is announced on another thread.
-            var socket = Context.WebSocket;
-            var queueLock = QueueLockField.GetValue(socket);
-            var queue = (Queue<MessageEventArgs>)QueueField.GetValue(socket);
-            lock (queueLock)
-            {
-                lock (_Pending)
-                {
-                    while (queue.Count > 0)
-                    {
-                        var e = queue.Dequeue();
-                        if (e.IsBinary)
-                            _Pending.Add(e.RawData);
-                    }
-                }
-            }
-            Task.Run(() => Server.RaiseClientConnected(this));
+            _TcpClient = pTcpClient;
+            _Socket = pSocket;
+            Context = new WebSocketContext((IPEndPoint)pTcpClient.Client.RemoteEndPoint, (IPEndPoint)pTcpClient.Client.LocalEndPoint);
         }
 
-        private static readonly FieldInfo QueueLockField = typeof(WebSocket).GetField("_forMessageEventQueue", BindingFlags.NonPublic | BindingFlags.Instance);
-        private static readonly FieldInfo QueueField = typeof(WebSocket).GetField("_messageEventQueue", BindingFlags.NonPublic | BindingFlags.Instance);
-
-        protected override void OnMessage(MessageEventArgs e)
+        internal async Task Receive()
         {
-            if (!e.IsBinary)
-                return;
-            DataReceived handler;
-            lock (_Pending)
+            try
             {
-                handler = _DataReceived;
-                if (handler == null)
-                {
-                    _Pending.Add(e.RawData);
-                    return;
-                }
+                await SSLTcpLib.WebSocketReader.ReadMessages(_Socket, pData => dataReceived?.Invoke(this, pData));
+                if (_Socket.State == WebSocketState.CloseReceived)
+                    await _Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", default);
             }
-            handler(this, e.RawData);
-        }
-
-        protected override void OnClose(CloseEventArgs e)
-        {
+            catch (Exception)
+            {
+                // the connection broke off: it ends below like a closed one
+            }
+            Abort();
             clientDisconnected?.Invoke(this);
         }
 
-        public new void Send(byte[] pData)
+        public void Send(byte[] pData)
         {
-            if (State == WebSocketState.Open)
-                base.Send(pData);
+            try
+            {
+                lock (_SendLock)
+                {
+                    if (_Socket.State == WebSocketState.Open)
+                        _Socket.SendAsync(pData, WebSocketMessageType.Binary, true, default).GetAwaiter().GetResult();
+                }
+            }
+            catch (Exception)
+            {
+                // a connection that broke off while sending ends in Receive
+                Abort();
+            }
+        }
+
+        internal void Abort()
+        {
+            _Socket.Abort();
+            _TcpClient.Dispose();
         }
     }
 
     public class SSLTcpServer
     {
-        private readonly WebSocketServer _Server;
+        private readonly TcpListener _Listener;
+        private readonly X509Certificate2 _Certificate;
+        private readonly List<MessageHandler> _Connections = new List<MessageHandler>();
 
         public event ClientConnected clientConnected;
 
-        public int Port { get { return _Server.Port; } }
+        public int Port { get { return ((IPEndPoint)_Listener.LocalEndpoint).Port; } }
 
-        public SSLTcpServer(IPAddress pAddress, int pPort, string pCertPath, string pCertPassword)
+        public SSLTcpServer(IPAddress pAddress, int pPort, string pCertPath, string pCertPassword) : this(pAddress, pPort)
         {
-            _Server = new WebSocketServer(pAddress, pPort, true);
-            _Server.SslConfiguration.ServerCertificate = X509CertificateLoader.LoadPkcs12FromFile(pCertPath, pCertPassword);
-            _Server.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
-            AddService();
+            _Certificate = X509CertificateLoader.LoadPkcs12FromFile(pCertPath, pCertPassword);
         }
 
         public SSLTcpServer(IPAddress pAddress, int pPort)
         {
-            _Server = new WebSocketServer(pAddress, pPort, false);
-            AddService();
-        }
-
-        private void AddService()
-        {
-            _Server.Log.Level = LogLevel.Fatal;
-            _Server.AddWebSocketService<MessageHandler>("/", pHandler => pHandler.Server = this);
-        }
-
-        internal void RaiseClientConnected(MessageHandler pClient)
-        {
-            clientConnected?.Invoke(pClient);
+            _Listener = new TcpListener(pAddress, pPort);
         }
 
         public void Start()
         {
-            _Server.Start();
+            _Listener.Start();
+            Task.Run(Accept);
+        }
+
+        private async Task Accept()
+        {
+            while (true)
+            {
+                TcpClient tcpClient;
+                try
+                {
+                    tcpClient = await _Listener.AcceptTcpClientAsync();
+                }
+                catch (Exception)
+                {
+                    return; // stopped
+                }
+                _ = Task.Run(() => Open(tcpClient));
+            }
+        }
+
+        private async Task Open(TcpClient pTcpClient)
+        {
+            MessageHandler handler;
+            try
+            {
+                Stream stream = pTcpClient.GetStream();
+                if (_Certificate != null)
+                {
+                    var ssl = new SslStream(stream);
+                    await ssl.AuthenticateAsServerAsync(_Certificate, false, SslProtocols.Tls12, false);
+                    stream = ssl;
+                }
+                await Upgrade(stream);
+                handler = new MessageHandler(pTcpClient, WebSocket.CreateFromStream(stream, true, null, TimeSpan.FromSeconds(30)));
+            }
+            catch (Exception)
+            {
+                pTcpClient.Dispose();
+                return;
+            }
+            lock (_Connections)
+                _Connections.Add(handler);
+            handler.clientDisconnected += pClient => { lock (_Connections) _Connections.Remove(pClient); };
+            clientConnected?.Invoke(handler);
+            await handler.Receive();
+        }
+
+        /// <summary>
+        /// Reads the HTTP upgrade request and answers it with the WebSocket accept key
+        /// </summary>
+        private static async Task Upgrade(Stream pStream)
+        {
+            var request = new StringBuilder();
+            var one = new byte[1];
+            while (!request.ToString().EndsWith("\r\n\r\n"))
+            {
+                if (await pStream.ReadAsync(one, 0, 1) == 0)
+                    throw new IOException("No WebSocket upgrade request");
+                request.Append((char)one[0]);
+            }
+            string key = null;
+            foreach (var line in request.ToString().Split("\r\n"))
+            {
+                if (line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))
+                    key = line.Substring(line.IndexOf(':') + 1).Trim();
+            }
+            if (key == null)
+                throw new IOException("No WebSocket key in the upgrade request");
+            string accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+            byte[] response = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
+            await pStream.WriteAsync(response, 0, response.Length);
+            await pStream.FlushAsync();
         }
 
         public void Stop()
         {
-            _Server.Stop();
+            _Listener.Stop();
+            List<MessageHandler> connections;
+            lock (_Connections)
+                connections = new List<MessageHandler>(_Connections);
+            foreach (var connection in connections)
+                connection.Abort();
+        }
+    }
+}
+
+namespace SSLTcpLib
+{
+    /// <summary>
+    /// Reads whole messages off a WebSocket until it is closed; binary ones are handed on
+    /// </summary>
+    internal static class WebSocketReader
+    {
+        public static async Task ReadMessages(WebSocket pSocket, Action<byte[]> pOnMessage)
+        {
+            var buffer = new byte[64 * 1024];
+            var message = new MemoryStream();
+            while (pSocket.State == WebSocketState.Open)
+            {
+                var result = await pSocket.ReceiveAsync(new ArraySegment<byte>(buffer), default);
+                if (result.MessageType == WebSocketMessageType.Close)
+                    return;
+                message.Write(buffer, 0, result.Count);
+                if (!result.EndOfMessage)
+                    continue;
+                if (result.MessageType == WebSocketMessageType.Binary)
+                    pOnMessage(message.ToArray());
+                message.SetLength(0);
+            }
         }
     }
 }

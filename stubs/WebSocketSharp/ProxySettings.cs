@@ -1,5 +1,5 @@
-// Stand-in for the proxy types of the websocket-sharp fork the code was written against
-// (WebSocketSharp-netstandard has none); SSLTcpClient applies an HTTP proxy with WebSocket.SetProxy.
+// Stand-in for the proxy types of the websocket-sharp fork the code was written against;
+// SSLTcpClient applies an HTTP proxy through ClientWebSocket's Options.Proxy.
 namespace WebSocketSharp
 {
     public enum ProxyMethods

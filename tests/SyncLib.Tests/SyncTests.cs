@@ -37,10 +37,17 @@ namespace SyncLib.Tests
             }
         }
 
+        private static DateTime _Later = DateTime.UtcNow;
+
         /// <summary>
-        /// A change of the same size is seen by its time, which counts in whole seconds
+        /// A change of the same size is seen by its time, which counts in whole seconds: each changed file gets
+        /// a time at least two seconds after any that an earlier change gave
         /// </summary>
-        private static void Later(string pPath) => File.SetLastWriteTimeUtc(pPath, File.GetLastWriteTimeUtc(pPath).AddSeconds(2));
+        private static void Later(string pPath)
+        {
+            _Later = new DateTime(Math.Max(_Later.Ticks, DateTime.UtcNow.Ticks)).AddSeconds(2);
+            File.SetLastWriteTimeUtc(pPath, _Later);
+        }
 
         private static byte[] RandomBytes(int pLength, int pSeed)
         {

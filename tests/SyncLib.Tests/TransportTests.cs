@@ -65,15 +65,28 @@ namespace SyncLib.Tests
             failure = Assert.Throws<AggregateException>(() => client.Request<Res.GetNode>(new Req.GetNode(Guid.NewGuid(), "a.txt", "docs")).Wait());
             Assert.Equal(ResponseCode.SyncNotFound, Assert.IsType<SyncException>(failure.InnerException).Code);
 
-            // a notification is handed to its action, which logs it
+            client.Close();
+        }
+
+        [Fact]
+        public void AMessageLargerThanAChunkCrossesBothWaysWhole()
+        {
+            // a 12 MB notification, larger than the 10 MB file chunks, from the client to its action on the server
+            string text = new string('x', 12_000_000) + Guid.NewGuid();
+            string locationId = Guid.NewGuid().ToString();
+            SyncLib.Messaging.Messages.Message received = null;
+            var client = ServerFixture.Connect("127.0.0.1", _Server.Settings.SyncPort, new ClientInfo(locationId, new Version(1, 0), LocationType.Desktop, "big"), (c, m) => received = m);
             var log = new log4net.Appender.MemoryAppender();
             var repository = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(TransportTests).Assembly);
             repository.Root.AddAppender(log);
             repository.Configured = true;
-            string text = "note " + Guid.NewGuid();
             client.Notify(new SyncLib.Messaging.Messages.Notification.Info(text));
             TestReplica.WaitFor(() => log.GetEvents().Any(e => e.RenderedMessage == text));
             repository.Root.RemoveAppender(log);
+
+            // and back from the server's side of the connection to the client
+            OnServer(locationId).Notify(new SyncLib.Messaging.Messages.Notification.Info(text));
+            TestReplica.WaitFor(() => received is SyncLib.Messaging.Messages.Notification.Info info && info.Message == text);
             client.Close();
         }
     }
