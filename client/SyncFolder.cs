@@ -182,6 +182,12 @@ namespace SyncLib.Client
                 try
                 {
                     LastResult = new SyncRun(_Replica, _Client).Run();
+                    if (LastResult == SyncResult.SyncNotAllowedByRemote)
+                    {
+                        // another location is syncing the workspace: try again shortly
+                        Thread.Sleep(SettleTime);
+                        _SyncWanted.Set();
+                    }
                 }
                 catch (Exception e)
                 {

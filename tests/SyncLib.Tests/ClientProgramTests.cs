@@ -42,5 +42,28 @@ namespace SyncLib.Tests
             TestReplica.WaitFor(() => !File.Exists(copy), 60);
             Assert.True(Directory.Exists(Path.Combine(two, "notes")));
         }
+
+        [Fact]
+        public void ChangesMadeAtOnceInBothFoldersAreAllKept()
+        {
+            string one = Path.Combine(Path.GetTempPath(), "synclib-one-" + Guid.NewGuid().ToString("N"));
+            string two = Path.Combine(Path.GetTempPath(), "synclib-two-" + Guid.NewGuid().ToString("N"));
+            using var first = Start("alice", one);
+            using var second = Start("bob", two);
+            TestReplica.WaitFor(() => first.LastResult != null && second.LastResult != null, 60);
+            File.WriteAllText(Path.Combine(one, "same.txt"), "before");
+            TestReplica.WaitFor(() => File.Exists(Path.Combine(two, "same.txt")), 60);
+
+            // each folder syncs its own changes at the same moment; the same file changed in both is a conflict
+            // that the later sync solves for its client
+            File.WriteAllText(Path.Combine(one, "from-one.txt"), "one");
+            File.WriteAllText(Path.Combine(one, "same.txt"), "from one");
+            File.WriteAllText(Path.Combine(two, "from-two.txt"), "two");
+            File.WriteAllText(Path.Combine(two, "same.txt"), "from two!");
+            TestReplica.WaitFor(() => File.Exists(Path.Combine(one, "from-two.txt")) && File.Exists(Path.Combine(two, "from-one.txt")), 60);
+            string workspace = Path.Combine(_Server.Workspace, "same.txt");
+            TestReplica.WaitFor(() => File.ReadAllText(Path.Combine(one, "same.txt")) == File.ReadAllText(workspace)
+                && File.ReadAllText(Path.Combine(two, "same.txt")) == File.ReadAllText(workspace), 60);
+        }
     }
 }

@@ -35,8 +35,10 @@ namespace SyncLib.Messaging.Messages.Action.Request
             }
             lock (_Syncroot)
             {
-                if (SyncManager.Get(workspace).Any(s => s.Client.ClientInfo.ID == Client.ClientInfo.ID))
-                    return Refuse("Location " + Client.ClientInfo.ID + " is already syncing workspace " + workspace);
+                // one sync of a workspace at a time: a location's ClearEvents would remove the events another's sync adds
+                var running = SyncManager.Get(workspace).FirstOrDefault();
+                if (running != null)
+                    return Refuse("Location " + running.Client.ClientInfo.ID + " is already syncing workspace " + workspace);
                 var local = SynclibContainer.Get().Resolve<ILocalReplicaFactory>().GetReplica(workspace, Client.ClientInfo.ID, accounts);
                 var syncID = Guid.NewGuid();
                 SyncManager.Add(new Syncing.Sync(syncID.ToString(), Client, local, new MessagingReplica(Client, workspace, syncID, local.SyncTimers)));
