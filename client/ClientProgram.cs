@@ -24,7 +24,19 @@ namespace SyncLib.Client
             SynclibContainer.Setup(() => SynclibContainer.CreateContainer<ClientEventInfo>(new List<string> { args[4] }));
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
-            using (new SyncFolder(args[0], port, args[2], args[3], args[4], args[5]))
+            SyncFolder folder;
+            try
+            {
+                folder = new SyncFolder(args[0], port, args[2], args[3], args[4], args[5]);
+            }
+            catch (Exception e)
+            {
+                // a refused start: say why in one line
+                var cause = e is AggregateException ? e.InnerException : e;
+                Console.Error.WriteLine("SyncLib.Client: " + (cause is SyncException refused ? (refused.Message + ": " + refused.Code).TrimStart(':', ' ') : cause.Message));
+                return 1;
+            }
+            using (folder)
             {
                 stop.Wait();
             }

@@ -68,15 +68,25 @@ namespace SyncLib.Client
 
             _Client = new SyncClient();
             _Client.messageReceived += OnMessageReceived;
-            _Client.ConnectAsync(pHost, pPort, new ClientInfo(_Replica.LocationId.ToString(), typeof(SyncFolder).Assembly.GetName().Version, LocationType.Desktop, Environment.MachineName), null);
-            for (int i = 0; i < 300 && _Client.Status != ConnectionStatus.Connected; i++)
-                Thread.Sleep(100);
-            if (_Client.Status != ConnectionStatus.Connected)
-                throw new IOException($"Could not connect to {pHost}:{pPort}");
-            _Client.Request<Res.ACK>(new Req.Auth(pAccount, pToken)).Wait();
-            var subscribed = _Client.Subscribe(new SyncLib.Messaging.Messages.Events.Subscribe.WorkspaceUpdated(pWorkspaceName, "")).Result;
-            if (subscribed.Status != ResponseCode.Success)
-                throw new SyncException(subscribed.Status, "Subscribing to workspace " + pWorkspaceName + " failed");
+            try
+            {
+                _Client.ConnectAsync(pHost, pPort, new ClientInfo(_Replica.LocationId.ToString(), typeof(SyncFolder).Assembly.GetName().Version, LocationType.Desktop, Environment.MachineName), null);
+                for (int i = 0; i < 300 && _Client.Status == ConnectionStatus.Connecting; i++)
+                    Thread.Sleep(100);
+                if (_Client.Status != ConnectionStatus.Connected)
+                    throw new IOException($"Could not connect to {pHost}:{pPort}");
+                _Client.Request<Res.ACK>(new Req.Auth(pAccount, pToken)).Wait();
+                var subscribed = _Client.Subscribe(new SyncLib.Messaging.Messages.Events.Subscribe.WorkspaceUpdated(pWorkspaceName, "")).Result;
+                if (subscribed.Status != ResponseCode.Success)
+                    throw new SyncException(subscribed.Status, "Subscribing to workspace " + pWorkspaceName + " failed");
+            }
+            catch
+            {
+                // a refused start ends the replica's index queue and the connection
+                _Replica.Close(true);
+                _Client.Close();
+                throw;
+            }
 
             _Watcher = new FileSystemWatcher(Folder) { IncludeSubdirectories = true };
             _Watcher.Created += (sender, e) => OnLocalChange(e.FullPath, ReplicaEventType.New);
@@ -89,7 +99,11 @@ namespace SyncLib.Client
             };
             _Watcher.EnableRaisingEvents = true;
 
-            _Replica.IndexFullArchive();
+            lock (_Deferred)
+            {
+                _Deferred.AddRange(GetOfflineChanges());
+                CreateEvents();
+            }
             _SyncThread = new Thread(SyncLoop) { IsBackground = true, Name = "Sync " + pWorkspaceName };
             _SyncThread.Start();
         }
@@ -109,6 +123,36 @@ namespace SyncLib.Client
                 archive.Complete();
                 return id;
             }
+        }
+
+        /// <summary>
+        /// What changed in the folder while the program was stopped, as the watcher would have told it: a path on
+        /// disk and not in the archive is New, a file unlike its archive node DataUpdated, an archive node gone Deleted
+        /// </summary>
+        private List<IReplicaEvent> GetOfflineChanges()
+        {
+            var disk = new FileSystemHelper(_Replica);
+            var changes = new List<IReplicaEvent>();
+            var directories = new Stack<string>(new[] { "" });
+            while (directories.Count > 0)
+            {
+                string directory = directories.Pop();
+                var archived = _Replica.GetNodes(directory);
+                var present = _Replica.PathFilter.Filter(disk.GetNodes(directory));
+                foreach (var node in present)
+                {
+                    var old = archived.Find(n => n.RelativePath == node.RelativePath);
+                    if (old == null)
+                        changes.Add(new ReplicaEvent(node.RelativePath, node.Path, ReplicaEventType.New));
+                    else if (node is IFileNode file && old is IFileNode oldFile && !file.Equals(oldFile))
+                        changes.Add(new ReplicaEvent(node.RelativePath, node.Path, ReplicaEventType.DataUpdated));
+                    if (node.Type == NodeType.Directory)
+                        directories.Push(node.RelativePath);
+                }
+                foreach (var node in archived.FindAll(n => !present.Exists(p => p.RelativePath == n.RelativePath)))
+                    changes.Add(new ReplicaEvent(node.RelativePath, node.Path, ReplicaEventType.Deleted));
+            }
+            return changes;
         }
 
         private void OnMessageReceived(ISyncClient pClient, Message pMessage)

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using SyncLib.Client;
 using Xunit;
@@ -64,6 +65,41 @@ namespace SyncLib.Tests
             string workspace = Path.Combine(_Server.Workspace, "same.txt");
             TestReplica.WaitFor(() => File.ReadAllText(Path.Combine(one, "same.txt")) == File.ReadAllText(workspace)
                 && File.ReadAllText(Path.Combine(two, "same.txt")) == File.ReadAllText(workspace), 60);
+        }
+
+        [Fact]
+        public void ChangesMadeWhileStoppedAreSyncedOnTheNextStart()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "synclib-offline-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string edited = "edited-" + Guid.NewGuid().ToString("N") + ".txt", deleted = "deleted-" + Guid.NewGuid().ToString("N") + ".txt";
+            File.WriteAllText(Path.Combine(folder, edited), "first");
+            File.WriteAllText(Path.Combine(folder, deleted), "gone soon");
+            using (var client = Start("alice", folder))
+                TestReplica.WaitFor(() => client.LastResult != null && File.Exists(Path.Combine(_Server.Workspace, deleted)), 60);
+
+            string added = Path.Combine("new-" + Guid.NewGuid().ToString("N"), "offline.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, added)));
+            File.WriteAllText(Path.Combine(folder, added), "made while stopped");
+            File.WriteAllText(Path.Combine(folder, edited), "edited while stopped");
+            File.Delete(Path.Combine(folder, deleted));
+            using (Start("alice", folder))
+                TestReplica.WaitFor(() => File.Exists(Path.Combine(_Server.Workspace, added)) && !File.Exists(Path.Combine(_Server.Workspace, deleted))
+                    && File.ReadAllText(Path.Combine(_Server.Workspace, edited)) == "edited while stopped", 60);
+        }
+
+        [Fact]
+        public void ARefusedStartSaysWhyAndExitsWithAnError()
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardError = true };
+            foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "SyncLib.Client.dll"), "127.0.0.1", _Server.Settings.SyncPort.ToString(), "docs",
+                Path.Combine(Path.GetTempPath(), "synclib-refused-" + Guid.NewGuid().ToString("N")), "alice", "wrong-token" })
+                start.ArgumentList.Add(argument);
+            using var program = Process.Start(start);
+            string error = program.StandardError.ReadToEnd();
+            Assert.True(program.WaitForExit(60_000));
+            Assert.Equal(1, program.ExitCode);
+            Assert.Equal("SyncLib.Client: AuthenticationFailed", error.Trim());
         }
     }
 }
