@@ -127,6 +127,28 @@ namespace SyncLib.Tests
         }
 
         [Fact]
+        public void AFirstSyncWalksADirectoryBothSidesHold()
+        {
+            using var alice = new Location(_Server, "alice");
+            using var bob = new Location(_Server, "bob");
+            alice.Test.Write(Path.Combine("held", "b.txt"), "b");
+            alice.Test.Write(Path.Combine("held", "deep", "d.txt"), "d");
+            alice.Test.Replica.IndexFullArchive();
+            Assert.Equal(SyncResult.Success, alice.Sync());
+            bob.Test.Write(Path.Combine("held", "own.txt"), "own");
+            bob.Test.Replica.IndexFullArchive();
+
+            var run = new SyncRun(bob.Test.Replica, bob.Client);
+            Assert.Equal(SyncResult.Success, run.Run());
+            Assert.Equal(SyncType.FullSync, run.SyncType);
+            Assert.Equal("d", File.ReadAllText(bob.Test.Full(Path.Combine("held", "deep", "d.txt"))));
+            Assert.Equal(bob.Test.Content(), TestReplica.Content(_Server.Workspace));
+            Assert.Equal(SyncResult.Success, alice.Sync());
+            Assert.Equal(bob.Test.Content(), alice.Test.Content());
+            Assert.Equal("own", File.ReadAllText(alice.Test.Full(Path.Combine("held", "own.txt"))));
+        }
+
+        [Fact]
         public void ASyncWithoutAccessIsRefused()
         {
             using var carol = new Location(_Server, "carol");
