@@ -21,11 +21,13 @@ namespace SyncLib.Tests
         private SyncFolder Start(string pAccount, string pFolder) =>
             new SyncFolder("127.0.0.1", _Server.Settings.SyncPort, "docs", pFolder, pAccount, pAccount + "-token");
 
+        private static string NewFolder(string pName) => Path.Combine(Path.GetTempPath(), "synclib-" + pName + "-" + Guid.NewGuid().ToString("N"));
+
         [Fact]
         public void ChangesInOneFolderReachTheOther()
         {
-            string one = Path.Combine(Path.GetTempPath(), "synclib-one-" + Guid.NewGuid().ToString("N"));
-            string two = Path.Combine(Path.GetTempPath(), "synclib-two-" + Guid.NewGuid().ToString("N"));
+            string one = NewFolder("one");
+            string two = NewFolder("two");
             using var first = Start("alice", one);
             using var second = Start("bob", two);
             TestReplica.WaitFor(() => first.LastResult != null && second.LastResult != null, 60);
@@ -47,8 +49,8 @@ namespace SyncLib.Tests
         [Fact]
         public void ChangesMadeAtOnceInBothFoldersAreAllKept()
         {
-            string one = Path.Combine(Path.GetTempPath(), "synclib-one-" + Guid.NewGuid().ToString("N"));
-            string two = Path.Combine(Path.GetTempPath(), "synclib-two-" + Guid.NewGuid().ToString("N"));
+            string one = NewFolder("one");
+            string two = NewFolder("two");
             using var first = Start("alice", one);
             using var second = Start("bob", two);
             TestReplica.WaitFor(() => first.LastResult != null && second.LastResult != null, 60);
@@ -70,7 +72,7 @@ namespace SyncLib.Tests
         [Fact]
         public void ChangesMadeWhileStoppedAreSyncedOnTheNextStart()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "synclib-offline-" + Guid.NewGuid().ToString("N"));
+            string folder = NewFolder("offline");
             Directory.CreateDirectory(folder);
             string edited = "edited-" + Guid.NewGuid().ToString("N") + ".txt", deleted = "deleted-" + Guid.NewGuid().ToString("N") + ".txt";
             File.WriteAllText(Path.Combine(folder, edited), "first");
@@ -93,7 +95,7 @@ namespace SyncLib.Tests
         {
             var start = new ProcessStartInfo("dotnet") { RedirectStandardError = true };
             foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "SyncLib.Client.dll"), "127.0.0.1", _Server.Settings.SyncPort.ToString(), "docs",
-                Path.Combine(Path.GetTempPath(), "synclib-refused-" + Guid.NewGuid().ToString("N")), "alice", "wrong-token" })
+                NewFolder("refused"), "alice", "wrong-token" })
                 start.ArgumentList.Add(argument);
             using var program = Process.Start(start);
             string error = program.StandardError.ReadToEnd();
