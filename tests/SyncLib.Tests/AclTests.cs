@@ -53,6 +53,9 @@ namespace SyncLib.Tests
             Assert.False(Has("part", Path.Combine("public", "q1.txt"), RequiredAccess.ReadWrite));
             Assert.True(Has("part", Path.Combine("public", "q1.txt"), RequiredAccess.ReadOnly));
             Assert.False(Has("part", Path.Combine("private", "q1.txt"), RequiredAccess.ReadOnly));
+            // the folder itself, but not a sibling whose name begins with the folder's
+            Assert.True(Has("part", "reports", RequiredAccess.ReadWrite));
+            Assert.False(Has("part", Path.Combine("reports-old", "q1.txt"), RequiredAccess.ReadOnly));
         }
 
         [Fact]

@@ -68,7 +68,7 @@ namespace SyncLib.Database {
                 else
                 {
                     //Done to check if user has access to a folder in the workspace, not whole workspace
-                    workspaceAcls = workspaceAcls.Where(a => string.IsNullOrEmpty(a.Path) || pPath.StartsWith(a.Path, StringComparison.CurrentCulture)).ToList();
+                    workspaceAcls = workspaceAcls.Where(a => string.IsNullOrEmpty(a.Path) || pPath == a.Path || pPath.StartsWith(a.Path + System.IO.Path.DirectorySeparatorChar, StringComparison.CurrentCulture)).ToList();
                     foreach (Acl acl in workspaceAcls)
                     {
                         switch (acl.AccessType)
