@@ -49,6 +49,12 @@ namespace SyncLib.Tests
             Assert.True(copy.Node.ReadOnly);
             Assert.Equal(NodeType.File, copy.Node.Type);
             Assert.True(copy.Node.Equals((IFileNode)node));
+
+            // listed in a response the node keeps its parent; the same node elsewhere is equal and hashes alike
+            var listed = RoundTrip(new Res.GetNodes(Guid.NewGuid(), ResponseCode.Success, new List<INodeInfo> { node }));
+            Assert.Equal("dir", Assert.Single(listed.Nodes).ParentPath);
+            var elsewhere = new RemoteFileNode(node) { Path = "/other/dir/file.txt" };
+            Assert.True(new HashSet<IFileNode> { node }.Contains(elsewhere));
         }
 
         [Fact]

@@ -31,6 +31,7 @@ namespace SyncLib.Node
             Path = pNode.Path;
             ReadOnly = pNode.ReadOnly;
             RelativePath = pNode.RelativePath;
+            ParentPath = pNode.ParentPath;
         }
 
         public JsonNodeInfo(RootNode pRoot, NodeType pType)

@@ -171,7 +171,6 @@ namespace SyncLib.Node
             hash = (hash * 23) ^ RelativePath.GetHashCode();
             hash = (hash * 23) ^ Type.GetHashCode();
             hash = (hash * 23) ^ ReadOnly.GetHashCode();
-            hash = (hash * 23) ^ Path.GetHashCode();
             hash = (hash * 23) ^ Hidden.GetHashCode();
 
             return hash;

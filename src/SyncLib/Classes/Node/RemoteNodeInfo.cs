@@ -26,6 +26,7 @@ namespace SyncLib.Node
                 Path = pNode.Path;
                 ReadOnly = pNode.ReadOnly;
                 RelativePath = pNode.RelativePath;
+                ParentPath = pNode.ParentPath;
             }
         }
 
