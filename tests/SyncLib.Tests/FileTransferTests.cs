@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using SyncLib.Database;
 using SyncLib.Messaging.Enum;
@@ -51,6 +52,29 @@ namespace SyncLib.Tests
             Assert.Equal(content.Length, archived.Size);
             Assert.Equal(HashCalculator.CalculateHashForFile(source.Full("big.bin")), archived.Hash);
             Assert.Empty(Directory.GetFiles(target.Full(".synclib"), "*.sync"));
+
+            // a sync cancelled after the first chunk leaves no file behind, though the node carries no hash
+            using var cancelled = new TestReplica();
+            cancelled.Replica.SyncCancellationToken = new CancellationToken(true);
+            node.Hash = "";
+            Assert.Throws<OperationCanceledException>(() => cancelled.Replica.AddFile(node, source.Replica));
+            Assert.False(File.Exists(cancelled.Full("big.bin")));
+        }
+
+        [Fact]
+        public void AnUpdateKeepsNothingOfAnEarlierAttempt()
+        {
+            using var source = new TestReplica();
+            using var target = new TestReplica();
+            source.Write("a.txt", "first");
+            target.Replica.AddFile(Indexed(source, "a.txt"), source.Replica);
+            File.WriteAllText(Path.Combine(target.Root, ".synclib", MD5.Generate(target.Full("a.txt")) + ".sync"), new string('x', 100));
+
+            source.Write("a.txt", "second");
+            var node = Indexed(source, "a.txt");
+            node.Hash = "";
+            target.Replica.UpdateFile(node, source.Replica);
+            Assert.Equal("second", File.ReadAllText(target.Full("a.txt")));
         }
 
         [Fact]

@@ -94,6 +94,7 @@ namespace SyncLib.Replica
                         break;
                 } while (!Replica.SyncCancellationToken.IsCancellationRequested);
             }
+            Replica.SyncCancellationToken.ThrowIfCancellationRequested();
             var scanningResult = pVirsuScann.Scan(tempFile, pNode.RelativePath);
             if (scanningResult == VirusScanResult.VirusDetected)
             {
@@ -140,6 +141,10 @@ namespace SyncLib.Replica
             var chunkSize = 10000000;
             long totalBytesCopied = 0;
             long endByte = 0;
+            if (File.Exists(tempFile))
+            {
+                File.Delete(tempFile);
+            }
             using (var fileStream = new FileStream(tempFile, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
             {
                 File.SetAttributes(tempFile, FileAttributes.Hidden);
@@ -156,6 +161,7 @@ namespace SyncLib.Replica
                         break;
                 } while (!Replica.SyncCancellationToken.IsCancellationRequested);
             }
+            Replica.SyncCancellationToken.ThrowIfCancellationRequested();
             var scanningResult = pVirsuScann.Scan(tempFile, pNode.RelativePath);
             if (scanningResult == VirusScanResult.VirusDetected)
             {
@@ -215,6 +221,7 @@ namespace SyncLib.Replica
                 fileStream.Flush();
             }
             deltaStream.Dispose();
+            Replica.SyncCancellationToken.ThrowIfCancellationRequested();
 
             var scanningResult = pVirsuScann.Scan(tempFile, pNode.RelativePath);
             if (scanningResult == VirusScanResult.VirusDetected)
