@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using SyncLib.Database;
 using SyncLib.Messaging;
 using SyncLib.Replica;
 using SyncLib.Syncing;
@@ -146,6 +148,32 @@ namespace SyncLib.Tests
             Assert.Equal(SyncResult.Success, alice.Sync());
             Assert.Equal(bob.Test.Content(), alice.Test.Content());
             Assert.Equal("own", File.ReadAllText(alice.Test.Full(Path.Combine("held", "own.txt"))));
+        }
+
+        [Fact]
+        public void AFileGoneBeforeItsUploadIsOneFailedPath()
+        {
+            using var alice = new Location(_Server, "alice");
+            alice.Test.Write("kept.txt", "kept");
+            alice.Test.Write("gone.txt", "gone");
+            alice.Test.Changed(("kept.txt", ReplicaEventType.New), ("gone.txt", ReplicaEventType.New));
+            File.Delete(alice.Test.Full("gone.txt"));
+
+            var run = new SyncRun(alice.Test.Replica, alice.Client);
+            Assert.Equal(SyncResult.PathsFailed, run.Run());
+            Assert.Equal(1, run.FailedPaths);
+            Assert.Equal("kept", File.ReadAllText(Path.Combine(_Server.Workspace, "kept.txt")));
+        }
+
+        [Fact]
+        public void HighPriorityEventsAreSortedByTheirPaths()
+        {
+            ICompareEvent New(string pPath, NodeType pType) =>
+                new CompareEvent(new Event(new ClientEventInfo(EventType.New, pType, pPath) { HighPriority = true }));
+            var directory = New("hp", NodeType.Directory);
+            var file = New(Path.Combine("hp", "f.txt"), NodeType.File);
+            var sorted = new ReplicaComparer(null, null).SortEvents(new List<ICompareEvent> { file, directory });
+            Assert.Equal(new[] { directory, file }, sorted);
         }
 
         [Fact]

@@ -646,9 +646,9 @@ namespace SyncLib.Syncing
         private int SortEventsByType(ICompareEvent eventFirst, ICompareEvent eventSecond)
         {
             if (eventFirst == null) return 1;
-            if (eventSecond == null || eventFirst.Event.IsHighPriority)
+            if (eventSecond == null || (eventFirst.Event.IsHighPriority && !eventSecond.Event.IsHighPriority))
                 return -1;
-            if (eventSecond.Event.IsHighPriority)
+            if (eventSecond.Event.IsHighPriority && !eventFirst.Event.IsHighPriority)
                 return 1;
 
             int firstLen = eventFirst.Event.Path.Length;

@@ -99,12 +99,12 @@ namespace SyncLib.Syncing
             }
 
             _SyncHandlers.Enqueue(handler);
+            AddCallbacksToActions(handler);
 
             ISyncHandleAction action = SyncHandleActionFactory.CreateAction(handler, _CancellationSource.Token);
             if (action != null)
             {
                 _SyncHandlersActions.Add(action);
-                AddCallbacksToActions(action.Handler);
             }
             else
             {
@@ -120,14 +120,14 @@ namespace SyncLib.Syncing
 
         private void AddCallbacksToActions(ISyncHandler handler)
         {
-            handler.OnStart += (o, e) => { OnStart(o, e); };
-            handler.OnConflict += (o, e) => { OnConflict(o, e); };
-            handler.OnFailedPath += (o, e) => { OnFailedPath(o, e); };
+            handler.OnStart += (o, e) => { OnStart?.Invoke(o, e); };
+            handler.OnConflict += (o, e) => { OnConflict?.Invoke(o, e); };
+            handler.OnFailedPath += (o, e) => { OnFailedPath?.Invoke(o, e); };
             handler.OnComplete += (o, e) =>
             {
                 _CompletedLoad += handler.TotalLoad;
                 OnProgressionUpdated(o, new SyncHandleProgressionArgs(_CompletedLoad, _TotalLoad));
-                OnComplete(o, e);
+                OnComplete?.Invoke(o, e);
             };
             handler.OnProgressionUpdate += (o, e) =>
             {
@@ -179,21 +179,6 @@ namespace SyncLib.Syncing
 
                 try
                 {
-                    handler.OnStart += (o, e) => { OnStart(o, e); };
-                    handler.OnConflict += (o, e) => { OnConflict(o, e); };
-                    handler.OnFailedPath += (o, e) => { OnFailedPath(o, e); };
-                    handler.OnComplete += (o, e) =>
-                    {
-                        _CompletedLoad += handler.TotalLoad;
-                        OnProgressionUpdated(o, new SyncHandleProgressionArgs(_CompletedLoad, _TotalLoad));
-                        OnComplete(o, e);
-                    };
-                    handler.OnProgressionUpdate += (o, e) =>
-                    {
-                        int sharedProgress = (_CompletedLoad + (int)handler.HandledLoad);
-                        OnProgressionUpdated(o, new SyncHandleProgressionArgs(e, sharedProgress, _TotalLoad));
-                    };
-
                     SyncLog?.Debug($"Run handler [{handler.GetType().FullName}]");
                     handler.Run();
                     SyncLog?.Debug($"handler [{handler.GetType().FullName}] completed");
@@ -205,7 +190,7 @@ namespace SyncLib.Syncing
                     SyncLog?.Error($"Failed processing {side} event '{handler.CompareEvent.Event.GetObjectState()}'", ex);
 
                     OnProgressionUpdated(this, new SyncHandleProgressionArgs(_TotalLoad, _TotalLoad));
-                    OnComplete(this, SyncHandleEventArgs.GetEventArgs(handler.CompareEvent, SyncHandleResult.Failed));
+                    OnComplete?.Invoke(this, SyncHandleEventArgs.GetEventArgs(handler.CompareEvent, SyncHandleResult.Failed));
                     throw;
                 }
             }
@@ -262,7 +247,7 @@ namespace SyncLib.Syncing
                         SyncLog?.Error($"Failed processing {side} event '{handler.CompareEvent.Event.GetObjectState()}'", ex);
 
                         OnProgressionUpdated(this, new SyncHandleProgressionArgs(_TotalLoad, _TotalLoad));
-                        OnComplete(this, SyncHandleEventArgs.GetEventArgs(handler.CompareEvent, SyncHandleResult.Failed));
+                        OnComplete?.Invoke(this, SyncHandleEventArgs.GetEventArgs(handler.CompareEvent, SyncHandleResult.Failed));
                         throw;
                     }
                 })
