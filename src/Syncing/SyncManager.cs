@@ -28,11 +28,14 @@ namespace SyncLib.Syncing
 
         public static void Add(Sync pSync)
         {
-            if (_dicSyncs.ContainsKey(pSync.SyncID))
-                _dicSyncs.Remove(pSync.SyncID);
+            lock (_dicSyncs)
+            {
+                if (_dicSyncs.ContainsKey(pSync.SyncID))
+                    _dicSyncs.Remove(pSync.SyncID);
 
-            _dicSyncs.Add(pSync.SyncID, pSync);
-            _dicSyncs[pSync.SyncID].Client.disconnected += Client_Disconnected;
+                _dicSyncs.Add(pSync.SyncID, pSync);
+                _dicSyncs[pSync.SyncID].Client.disconnected += Client_Disconnected;
+            }
         }
 
         public static void Remove(Sync pSync)
@@ -42,38 +45,48 @@ namespace SyncLib.Syncing
 
         public static void Remove(string pSyncID)
         {
-            if (_dicSyncs.ContainsKey(pSyncID))
+            lock (_dicSyncs)
             {
-                _dicSyncs[pSyncID].Client.disconnected -= Client_Disconnected;
-                _dicSyncs.Remove(pSyncID);
+                if (_dicSyncs.ContainsKey(pSyncID))
+                {
+                    _dicSyncs[pSyncID].Client.disconnected -= Client_Disconnected;
+                    _dicSyncs.Remove(pSyncID);
+                }
             }
         }
 
         private static void Client_Disconnected(SyncClient pClient)
         {
-            var foundPair =
-                _dicSyncs
-                    .Where(s => s.Value.Client.ID == pClient.ID)
-                    .FirstOrDefault();
-
-            if (foundPair.Key != null && _dicSyncs.ContainsKey(foundPair.Key))
+            lock (_dicSyncs)
             {
-                _dicSyncs[foundPair.Key].Client.disconnected -= Client_Disconnected;
-                _dicSyncs.Remove(foundPair.Key);
-            }            
+                var foundPair =
+                    _dicSyncs
+                        .Where(s => s.Value.Client.ID == pClient.ID)
+                        .FirstOrDefault();
+
+                if (foundPair.Key != null && _dicSyncs.ContainsKey(foundPair.Key))
+                {
+                    _dicSyncs[foundPair.Key].Client.disconnected -= Client_Disconnected;
+                    _dicSyncs.Remove(foundPair.Key);
+                }            
+            }
         }
 
         public static Sync Get(Guid pTaskID)
         {
-            if (_dicSyncs.ContainsKey(pTaskID.ToString()))
-                return _dicSyncs[pTaskID.ToString()];
+            lock (_dicSyncs)
+            {
+                if (_dicSyncs.ContainsKey(pTaskID.ToString()))
+                    return _dicSyncs[pTaskID.ToString()];
+            }
 
             return null;
         }
 
         public static List<Sync> Get(string pWorkpsaceName)
         {
-            return _dicSyncs.Where(s => s.Value.LocalReplica.WorkspaceName == pWorkpsaceName).Select(s => s.Value).ToList();
+            lock (_dicSyncs)
+                return _dicSyncs.Where(s => s.Value.LocalReplica.WorkspaceName == pWorkpsaceName).Select(s => s.Value).ToList();
         }
     }
 }

@@ -93,6 +93,11 @@ namespace SSLTcpLib.Server
             }
         }
 
+        public void Close()
+        {
+            Abort();
+        }
+
         internal void Abort()
         {
             _Socket.Abort();

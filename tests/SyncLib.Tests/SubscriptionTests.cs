@@ -70,9 +70,9 @@ namespace SyncLib.Tests
             Thread.Sleep(300);
             Assert.Empty(bobEvents);
 
-            // after Logout, and after a disconnect, no more events
+            // after Logout, and after a disconnect (of a client signed in with two accounts), no more events
             alice.Request<Res.ACK>(new Req.Logout("alice")).Wait();
-            var carol = _Server.SignIn("alice");
+            var carol = ServerFixture.Authenticate(_Server.SignIn("alice"), "bob");
             Assert.Equal(ResponseCode.Success, Subscribe(carol, "docs"));
             carol.Close();
             TestReplica.WaitFor(() => !Subscriptions().Contains(carol.ClientInfo.ID));

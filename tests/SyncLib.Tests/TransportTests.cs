@@ -50,6 +50,13 @@ namespace SyncLib.Tests
             client.Close();
             TestReplica.WaitFor(() => disconnected && OnServer(locationId) == null);
             Assert.Equal(ConnectionStatus.Disconnected, client.Status);
+
+            // a second connection with the same location id closes the first
+            var first = _Server.Connect(locationId);
+            var second = _Server.Connect(locationId);
+            TestReplica.WaitFor(() => first.Status == ConnectionStatus.Disconnected);
+            Assert.Equal(ConnectionStatus.Connected, second.Status);
+            second.Close();
         }
 
         [Fact]

@@ -41,7 +41,7 @@ namespace SyncLib.Messaging
                 objSyncClient.AuthContext.Type = AuthType.ServerNotification;
                 objSyncClient.disconnected += ObjSyncClient_disconnected;
                 objSyncClient.messageReceived += objSyncClient_messageReceived;
-                _lstServers.Add(objSyncClient);
+                lock (_lstServers) _lstServers.Add(objSyncClient);
                 Log.Info("Current server connections " + _lstServers.Count);
             }
             else
@@ -49,7 +49,7 @@ namespace SyncLib.Messaging
                 Log.Info("New client connection " + pClient.ID);
                 objSyncClient.disconnected += ObjSyncClient_disconnected;
                 objSyncClient.messageReceived += objSyncClient_messageReceived;
-                _lstClients.Add(objSyncClient);
+                lock (_lstClients) _lstClients.Add(objSyncClient);
                 Log.Info("Current client connections: " + _lstClients.Count);
             }
         }
@@ -67,12 +67,12 @@ namespace SyncLib.Messaging
 
             if (pClient.AuthContext.Type == AuthType.Client)
             {
-                _lstClients.Remove(pClient);
+                lock (_lstClients) _lstClients.Remove(pClient);
             }
             else
             {
                 Log.Info("Server disconnected " + pClient.ID);
-                _lstServers.Remove(pClient);
+                lock (_lstServers) _lstServers.Remove(pClient);
                 Log.Info("Current server connections " + _lstServers.Count);
             }
         }
@@ -82,7 +82,7 @@ namespace SyncLib.Messaging
             Log.Info("Shutting down server");
             _blnShuttingDown = true;
 
-            if (_lstServers.Count > 0)
+            lock (_lstServers)
             {
                 foreach (var objServer in _lstServers)
                 {
@@ -93,7 +93,7 @@ namespace SyncLib.Messaging
             if (_objNotificationServer != null)
                 _objNotificationServer.Stop();
 
-            if (_lstClients.Count > 0)
+            lock (_lstClients)
             {
                 foreach (var objServer in _lstClients)
                 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SyncLib.Database;
 using SyncLib.Ioc;
+using SyncLib.Messaging.Enum;
 using Unity;
 
 namespace SyncLib.Messaging.Messages.Events.Handlers
@@ -141,8 +142,8 @@ namespace SyncLib.Messaging.Messages.Events.Handlers
                                 {
                                     if (objMessageClient.ClientInfo.ID == pClient.ClientInfo.ID)
                                     {
-                                        //Client has multiple accounts
-                                        if (objMessageClient.AuthContext.GetAccounts().Count() > 1)
+                                        //Client has multiple accounts and is still connected
+                                        if (pClient.Status != ConnectionStatus.Disconnected && objMessageClient.AuthContext.GetAccounts().Count() > 1)
                                         {
                                             using (var objUow = SynclibContainer.Get().Resolve<IDataOwnageUnitOfWork>())
                                             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Threading;
@@ -37,7 +38,7 @@ namespace SyncLib.Messaging
         private SSLTcpClient _objClient;
         private KeepAliveMonitor _objKeepAliveMonitor;
 
-        private Dictionary<Guid, MessageSender> _dicRequests = new Dictionary<Guid, MessageSender>();
+        private IDictionary<Guid, MessageSender> _dicRequests = new ConcurrentDictionary<Guid, MessageSender>();
         
         public event ConnectionHandler connected;
         public event ConnectionHandler disconnected;
@@ -176,6 +177,8 @@ namespace SyncLib.Messaging
                 try
                 {
                     if (_objClient != null) { _objClient.Close(); }
+
+                    if (_objServer != null) { _objServer.Close(); }
 
                     if (_objKeepAliveMonitor != null) { _objKeepAliveMonitor.Shutdown(); }
 
