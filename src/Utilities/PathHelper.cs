@@ -39,7 +39,7 @@ namespace SyncLib.Utilities
 
         private static string NormalizeSeparators(string pPath)
         {
-            return Regex.Replace(pPath, @"[\\/]+", Separator.Replace(@"\", @"\\"));
+            return Regex.Replace(pPath, @"[\\/]+", Separator);
         }
     }
 }

@@ -24,52 +24,52 @@ namespace SyncLib.Syncing
 
         public override Task Execute()
         {
-            try
+            return Task.Run(async () =>
             {
-                return Task.Run(async () =>
+                try
                 {
                     await base.Execute();
-
+                }
+                catch (Exception)
+                {
                     if (Deleted != null)
                     {
-                        Deleted(this, true);
+                        Deleted(this, false);
                     }
-                });
-            }
-            catch (Exception)
-            {
-                if (Deleted != null)
-                {
-                    Deleted(this, false);
+
+                    throw;
                 }
 
-                throw;
-            }
+                if (Deleted != null)
+                {
+                    Deleted(this, true);
+                }
+            });
         }
 
         public override Task Execute(ISyncHandleAction callingAction)
         {
-            try
+            return Task.Run(async () =>
             {
-                return Task.Run(async () =>
+                try
                 {
                     await base.Execute(callingAction);
-
+                }
+                catch (Exception)
+                {
                     if (Deleted != null)
                     {
-                        Deleted(this, true);
+                        Deleted(this, false);
                     }
-                });
-            }
-            catch (Exception)
-            {
-                if (Deleted != null)
-                {
-                    Deleted(this, false);
+
+                    throw;
                 }
 
-                throw;
-            }
+                if (Deleted != null)
+                {
+                    Deleted(this, true);
+                }
+            });
         }
 
         public void AddToChildActions(ISyncHandleActionDeleted action)

@@ -32,57 +32,62 @@ namespace SyncLib.Syncing
 
         public virtual Task Execute()
         {
-            try
+            return Task.Run(async () =>
             {
-                return Task.Run(async () =>
+                try
                 {
                     await base.Execute();
+                }
+                catch (Exception)
+                {
+                    if (Deleted != null)
+                    {
+                        Deleted(this, false);
+                    }
+
+                    throw;
+                }
+
+                if (Deleted != null)
+                {
+                    Deleted(this, true);
+                }
+            });
+        }
+
+        public virtual Task Execute(ISyncHandleAction callingAction)
+        {
+            return Task.Run(async () =>
+            {
+                bool last;
+                lock (_DependingPaths)
+                {
+                    _DependingPaths.Remove(callingAction.Handler.CompareEvent.Event.Path);
+                    last = _DependingPaths.Count == 0;
+                }
+
+                if (last)
+                {
+                    try
+                    {
+                        await base.Execute();
+                    }
+                    catch (Exception)
+                    {
+                        if (Deleted != null)
+                        {
+                            Deleted(this, false);
+                        }
+
+                        throw;
+                    }
 
                     if (Deleted != null)
                     {
                         Deleted(this, true);
                     }
-                });
-            }
-            catch (Exception)
-            {
-                if (Deleted != null)
-                {
-                    Deleted(this, false);
                 }
-
-                throw;
-            }
-        }
-
-        public virtual Task Execute(ISyncHandleAction callingAction)
-        {
-            try
-            {
-                return Task.Run(async () =>
-                {
-                    _DependingPaths.Remove(callingAction.Handler.CompareEvent.Event.Path);
-
-                    if (_DependingPaths.Count == 0)
-                    {
-                        await base.Execute();
-
-                        if (Deleted != null)
-                        {
-                            Deleted(this, true);
-                        }
-                    }
-                });
-            }
-            catch (Exception)
-            {
-                if (Deleted != null)
-                {
-                    Deleted(this, false);
-                }
-
-                throw;
-            }
+            });
         }
 
         public void AddToChildActions(ISyncHandleActionDeleted action)
@@ -107,9 +112,14 @@ namespace SyncLib.Syncing
                 return;
             }
 
-            _DependingPaths.Remove(action.Handler.CompareEvent.Event.Path);
+            bool last;
+            lock (_DependingPaths)
+            {
+                _DependingPaths.Remove(action.Handler.CompareEvent.Event.Path);
+                last = _DependingPaths.Count == 0;
+            }
 
-            if (_DependingPaths.Count == 0)
+            if (last)
             {
                 Execute();
             }

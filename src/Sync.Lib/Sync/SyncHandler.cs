@@ -283,7 +283,7 @@ namespace SyncLib.Syncing
                     HandleSyncError(SyncError.Virus, string.Format("{0}", ex.Message));
                     return SyncHandleResult.FileNotFound;
                 default:
-                    HandleSyncError(SyncError.Virus, string.Format("{0}", ex.Message));
+                    HandleSyncError(SyncError.Unknown, string.Format("{0}", ex.Message));
                     return SyncHandleResult.Unknown;
             }
         }

@@ -184,6 +184,7 @@ namespace SyncLib.Archive
             {
                 this.SyncLog.Debug(String.Format("node deleted {0}", pRelativePath));
                 unitOfWork.Nodes.DeleteNode(pRelativePath, this.Replica.WorkspaceName, pNodeType);
+                unitOfWork.Complete();
             }
         }
 

@@ -9,7 +9,7 @@ namespace SyncLib.Messaging.Messages.Events.EventArgs
 
         public WorkspaceUpdatedArgs(string pWorkspaceName) : base( pWorkspaceName)
         {
-
+            WorkspaceName = pWorkspaceName;
         }
 
     }

@@ -48,7 +48,7 @@ namespace SyncLib.Messaging.Messages.Action
             }
         }
 
-        public SyncAction(SyncClient pClient, BaseTask pTask, RequestMessage pRequest) : base(pClient, pRequest)
+        public SyncAction(SyncClient pClient, BaseTask pTask, RequestMessage pRequest) : this(pClient, pRequest)
         {
         }
 
