@@ -72,7 +72,7 @@ namespace SSLTcpLib.Server
             {
                 // the connection broke off: it ends below like a closed one
             }
-            Abort();
+            Close();
             clientDisconnected?.Invoke(this);
         }
 
@@ -89,16 +89,11 @@ namespace SSLTcpLib.Server
             catch (Exception)
             {
                 // a connection that broke off while sending ends in Receive
-                Abort();
+                Close();
             }
         }
 
         public void Close()
-        {
-            Abort();
-        }
-
-        internal void Abort()
         {
             _Socket.Abort();
             _TcpClient.Dispose();
@@ -209,7 +204,7 @@ namespace SSLTcpLib.Server
             lock (_Connections)
                 connections = new List<MessageHandler>(_Connections);
             foreach (var connection in connections)
-                connection.Abort();
+                connection.Close();
         }
     }
 }
