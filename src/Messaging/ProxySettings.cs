@@ -32,8 +32,8 @@ namespace SyncLib.Messaging
             Port = pProxyPort;
             User = pProxyUser;
             Password = pProxyPass;
-            Method = (WebSocketSharp.ProxyMethods)(int)pProxyMethod;
-            AuthMethod = (WebSocketSharp.ProxyAuthMethod)(int)pProxyAuthMethod;
+            Method = (WebSocketSharp.ProxyMethods)pProxyMethod;
+            AuthMethod = (WebSocketSharp.ProxyAuthMethod)pProxyAuthMethod;
 
         }
         #endregion

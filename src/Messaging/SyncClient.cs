@@ -117,7 +117,7 @@ namespace SyncLib.Messaging
             try
             {
                 Log.Info("Client " + ID.ToString() + ": connecting...");
-                this._objClient.ConnectAsync(pHostname, pPort, (WebSocketSharp.ProxySettings)pProxySettings);
+                this._objClient.ConnectAsync(pHostname, pPort, pProxySettings);
             }
             catch (Exception pEx)
             {

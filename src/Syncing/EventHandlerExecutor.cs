@@ -131,7 +131,7 @@ namespace SyncLib.Syncing
             };
             handler.OnProgressionUpdate += (o, e) =>
             {
-                int sharedProgress = (_CompletedLoad + (int)handler.HandledLoad);
+                int sharedProgress = (_CompletedLoad + handler.HandledLoad);
                 OnProgressionUpdated(o, new SyncHandleProgressionArgs(e, sharedProgress, _TotalLoad));
             };
         }
@@ -273,7 +273,7 @@ namespace SyncLib.Syncing
 
         private void OnProgressionUpdated(object sender, SyncHandleProgressionArgs e)
         {
-            byte percentageHandledLoad = (byte)(Math.Round((double)e.CompletedHandlers / (double)e.TotalHandlers * 100));
+            byte percentageHandledLoad = (byte)(Math.Round((double)e.CompletedHandlers / e.TotalHandlers * 100));
             long remainingTicks = 0;
 
             TimeSpan ETA;

@@ -19,7 +19,7 @@ namespace SyncLib.Syncing.Local.File {
         public New(ICompareEvent pEvent, ILocalReplica pLocal, IRemoteReplica pRemote, ILog syncLog) : base(pEvent, pLocal, pRemote, syncLog) {
             try {
                 long size = LocalReplica.GetFileNode(CompareEvent.Event.Path).Size;
-                TotalLoad = (int) Math.Ceiling(size/(decimal) (10000));
+                TotalLoad = (int) Math.Ceiling(size/(decimal) 10000);
             } catch (Exception) {
                 SyncLog.Debug("Getting local file size failed weight is left to 1");
             }

@@ -21,7 +21,7 @@ namespace SyncLib.Syncing.Remote.File
             try
             {
                 long cur_size = RemoteReplica.GetFileNode(CompareEvent.Event.Path).Size;
-                TotalLoad = (int)Math.Ceiling((decimal)cur_size / (decimal)10000);
+                TotalLoad = (int)Math.Ceiling((decimal)cur_size / 10000);
             }
             catch (Exception) 
             {
