@@ -10,7 +10,7 @@ namespace SyncLib.Database
         Event Create(string path, IEventInfo info);
         Event CreateIfParentExists(string filePath);
         Event GetByPath(string path);
-        Event GetByPathAndSyncPath(string path, SyncPathType SyncPat);
+        Event GetByPathAndSyncPath(string path, SyncPathType SyncPath);
         List<Event> GetEventsByWorkspace(string workspaceName);
         List<Event> GetByStatusAndDirection(IEventInfo info);
         List<Event> GetByStatusAndDirectionWithPrio(IEventInfo info);

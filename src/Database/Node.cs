@@ -13,14 +13,14 @@ namespace SyncLib.Database
             Validate();
         }
 
-        public Node(INodeInfo pInfo, string pParentPath, string pWorkspacename)
+        public Node(INodeInfo pInfo, string pParentPath, string pWorkspaceName)
         {
             Parent = String.IsNullOrEmpty(pParentPath) ? "" : pParentPath;
             Path = pInfo.RelativePath;
             ReadOnly = pInfo.ReadOnly;
             Hidden = pInfo.Hidden;
             Type = pInfo.Type.ToString();
-            WorkspaceName = pWorkspacename;
+            WorkspaceName = pWorkspaceName;
 
             if (pInfo.Type == NodeType.File)
             {
@@ -39,7 +39,7 @@ namespace SyncLib.Database
         private int? _Mtime;
         private int? _Ctime;
         private bool? _Hidden;
-        private long? _Siz;
+        private long? _Size;
         private string _Type;
         private bool? _ReadOnly;
         private string _Parent;
@@ -51,7 +51,7 @@ namespace SyncLib.Database
         public int? Mtime { get { return _Mtime; } set { _Mtime = value; Validate(); } }
         public int? Ctime { get { return _Ctime; } set { _Ctime = value; Validate(); } }
         public bool? Hidden { get { return _Hidden; } set { _Hidden = value; Validate(); } }
-        public long? Size { get { return _Siz; } set { _Siz = value; Validate(); } }
+        public long? Size { get { return _Size; } set { _Size = value; Validate(); } }
         public string Type { get { return _Type; } set { _Type = value; Validate(); } }
         public bool? ReadOnly { get { return _ReadOnly; } set { _ReadOnly = value; Validate(); } }
         public string Parent { get { return _Parent; } set { _Parent = value; Validate(); } }

@@ -13,7 +13,7 @@ namespace SyncLib.Database {
         protected NodeRepository(ArchiveContext context) : base(context) { }
 
         public abstract void DeleteByPath(string pPath, string pWorkspace);
-        public abstract void DeleteTree(string pPath, string pWworkSpace);
+        public abstract void DeleteTree(string pPath, string pWorkspaceName);
         public abstract IEnumerable<Node> GetByParent(string pPath, string pWorkspace);
         public abstract IEnumerable<Node> GetByPath(string pPath, string pWorkspace);
         public abstract Node GetFirstByParent(string pPath, string pWorkSpace);

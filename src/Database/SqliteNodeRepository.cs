@@ -20,11 +20,11 @@ namespace SyncLib.Database
         /// <summary>
         /// Deletes the node and every node under it
         /// </summary>
-        public override void DeleteTree(string pPath, string pWworkSpace)
+        public override void DeleteTree(string pPath, string pWorkspaceName)
         {
             string prefix = pPath + Path.DirectorySeparatorChar;
             _eventContext.Nodes
-                .Where(n => n.WorkspaceName == pWworkSpace && (pPath == "" || n.Path == pPath || n.Path.StartsWith(prefix)))
+                .Where(n => n.WorkspaceName == pWorkspaceName && (pPath == "" || n.Path == pPath || n.Path.StartsWith(prefix)))
                 .ExecuteDelete();
         }
 

@@ -106,7 +106,7 @@ namespace SyncLib.Replica
 
         public override void UpdateFile(IFileNode pNode, IReplica pRemoteReplica, Action LoadCompleted = null) => Archive.UpdateFile(pNode, pRemoteReplica, VirusScanner, LoadCompleted);
 
-        public override void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, NmdFileDelta delata, Action LoadCompleted = null) => Archive.UpdateFileRsync(pNode, pRemoteReplica, delata, LoadCompleted);
+        public override void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, NmdFileDelta delta, Action LoadCompleted = null) => Archive.UpdateFileRsync(pNode, pRemoteReplica, delta, LoadCompleted);
 
         public override void AddDirectory(IDirectoryNode pNode) => Archive.AddDirectory(pNode);
 

@@ -20,12 +20,12 @@ namespace SyncLib.Replica
 
         void Delete(string pRelativePath, NodeType pNodeType);
 
-        void AddFile(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirsuScann, Action LoadCompleted = null,IFileNode pShortcutCandidate=null);
+        void AddFile(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirusScan, Action LoadCompleted = null,IFileNode pShortcutCandidate=null);
 
-        void UpdateFile(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirsuScann, Action LoadCompleted = null, IFileNode pShortcutCandidate = null);
+        void UpdateFile(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirusScan, Action LoadCompleted = null, IFileNode pShortcutCandidate = null);
 
-        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirsuScann, Action LoadCompleted = null);
-        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirsuScann, NmdFileDelta delta, Action LoadCompleted = null);
+        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirusScan, Action LoadCompleted = null);
+        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirusScan, NmdFileDelta delta, Action LoadCompleted = null);
         void AddDirectory(IDirectoryNode pNode);
 
         List<IFileNode> GetFiles(string pRelativePath);

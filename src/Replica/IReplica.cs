@@ -48,7 +48,7 @@ namespace SyncLib.Replica
 
         void UpdateFile(IFileNode pNode, IReplica pRemoteReplica, Action LoadCompleted = null);
 
-        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, NmdFileDelta delata, Action LoadCompleted = null);
+        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, NmdFileDelta delta, Action LoadCompleted = null);
 
         void AddDirectory(IDirectoryNode pNode);
 

@@ -51,7 +51,7 @@ namespace SyncLib.Replica
             while (length != buffer.Length && stream.Position < stream.Length);
             return buffer;
         }
-        public void AddFile(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirsuScann, Action LoadCompleted = null, IFileNode pShortcutCandidate = null)
+        public void AddFile(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirusScan, Action LoadCompleted = null, IFileNode pShortcutCandidate = null)
         {
             string replicaRootPath = Replica.Root.Path;
             string fullPath = PathHelper.NormalizeAbsolutePath(replicaRootPath + Path.DirectorySeparatorChar + pNode.RelativePath);
@@ -95,7 +95,7 @@ namespace SyncLib.Replica
                 } while (!Replica.SyncCancellationToken.IsCancellationRequested);
             }
             Replica.SyncCancellationToken.ThrowIfCancellationRequested();
-            var scanningResult = pVirsuScann.Scan(tempFile, pNode.RelativePath);
+            var scanningResult = pVirusScan.Scan(tempFile, pNode.RelativePath);
             if (scanningResult == VirusScanResult.VirusDetected)
             {
                 throw new VirusException(scanningResult);
@@ -125,7 +125,7 @@ namespace SyncLib.Replica
             }
             UpdateNode(new LocalFileNode(new LocalRootNode(new DirectoryInfo(Replica.Root.Path)), new FileInfo(fullPath)), pNode);
         }
-        public void UpdateFile(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirsuScann, Action LoadCompleted = null, IFileNode pShortcutCandidate = null)
+        public void UpdateFile(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirusScan, Action LoadCompleted = null, IFileNode pShortcutCandidate = null)
         {
             string replicaRootPath = Replica.Root.Path;
             string fullPath = PathHelper.NormalizeAbsolutePath(replicaRootPath + Path.DirectorySeparatorChar + pNode.RelativePath);
@@ -162,7 +162,7 @@ namespace SyncLib.Replica
                 } while (!Replica.SyncCancellationToken.IsCancellationRequested);
             }
             Replica.SyncCancellationToken.ThrowIfCancellationRequested();
-            var scanningResult = pVirsuScann.Scan(tempFile, pNode.RelativePath);
+            var scanningResult = pVirusScan.Scan(tempFile, pNode.RelativePath);
             if (scanningResult == VirusScanResult.VirusDetected)
             {
                 throw new VirusException(scanningResult);
@@ -181,12 +181,12 @@ namespace SyncLib.Replica
             UpdateNode(new LocalFileNode(new LocalRootNode(new DirectoryInfo(Replica.Root.Path)), new FileInfo(fullPath)), pNode);
         }
 
-        public void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirsuScann, Action LoadCompleted = null)
+        public void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirusScan, Action LoadCompleted = null)
         {
-           UpdateFileRsync(pNode, pRemoteReplica, pVirsuScann, new NmdFileDelta(), LoadCompleted);
+           UpdateFileRsync(pNode, pRemoteReplica, pVirusScan, new NmdFileDelta(), LoadCompleted);
         }
 
-        public void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirsuScann, NmdFileDelta delta,  Action LoadCompleted = null)
+        public void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, IVirusScanningTask pVirusScan, NmdFileDelta delta,  Action LoadCompleted = null)
         {
             string replicaRootPath = Replica.Root.Path;
 
@@ -223,7 +223,7 @@ namespace SyncLib.Replica
             deltaStream.Dispose();
             Replica.SyncCancellationToken.ThrowIfCancellationRequested();
 
-            var scanningResult = pVirsuScann.Scan(tempFile, pNode.RelativePath);
+            var scanningResult = pVirusScan.Scan(tempFile, pNode.RelativePath);
             if (scanningResult == VirusScanResult.VirusDetected)
             {
                 throw new VirusException(scanningResult);

@@ -78,9 +78,9 @@ namespace SyncLib.Replica
         {
             Client.Request<ACK>(new UpdateFileRsync(SyncID, pNode, WorkspaceName), pRemoteReplica.SyncCancellationToken).Wait();
         }
-        public override void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, NmdFileDelta delata, Action LoadCompleted = null)
+        public override void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, NmdFileDelta delta, Action LoadCompleted = null)
         {
-            Client.Request<ACK>(new UpdateFileRsyncWithDelta(SyncID, pNode, delata.Delta, WorkspaceName), pRemoteReplica.SyncCancellationToken).Wait();
+            Client.Request<ACK>(new UpdateFileRsyncWithDelta(SyncID, pNode, delta.Delta, WorkspaceName), pRemoteReplica.SyncCancellationToken).Wait();
         }
         public override void AddDirectory(IDirectoryNode pNode)
         {

@@ -61,9 +61,9 @@ namespace SyncLib.Replica
             RecordChange(pNode.RelativePath, EventType.DataUpdated, NodeType.File);
         }
 
-        public override void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, NmdFileDelta delata, Action LoadCompleted = null)
+        public override void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, NmdFileDelta delta, Action LoadCompleted = null)
         {
-            base.UpdateFileRsync(pNode, pRemoteReplica, delata, LoadCompleted);
+            base.UpdateFileRsync(pNode, pRemoteReplica, delta, LoadCompleted);
             RecordChange(pNode.RelativePath, EventType.DataUpdated, NodeType.File);
         }
 

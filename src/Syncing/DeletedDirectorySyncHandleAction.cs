@@ -95,7 +95,7 @@ namespace SyncLib.Syncing
             _ChildActions.Add(action);
         }
 
-        public void AddDepeningPath(string path)
+        public void AddDependingPath(string path)
         {
             if (!_DependingPaths.Contains(path))
             {

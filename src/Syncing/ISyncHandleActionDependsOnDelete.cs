@@ -2,7 +2,7 @@ namespace SyncLib.Syncing
 {
 	public interface ISyncHandleActionDependsOnDelete : ISyncHandleAction
 	{
-		void AddDepeningPath(string path);
+		void AddDependingPath(string path);
 		void OnDeleted(ISyncHandleActionDeleted path, bool succeed);
 
 		void LinkChild(ISyncHandleActionDeleted action);

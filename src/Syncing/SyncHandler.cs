@@ -16,7 +16,7 @@ namespace SyncLib.Syncing
     /// </summary>
     public abstract class SyncHandler : ISyncHandler
     {
-        protected const uint ELAPSED_TUNOVER_COUNT = 10;
+        protected const uint ELAPSED_TURNOVER_COUNT = 10;
         protected const int TIMER_INTERVAL = 2000;
 
         #region Properties

@@ -11,7 +11,7 @@ namespace SyncLib.Syncing
         {
             actions = LinkNewDirectoryAndNewFileActions(actions);            
             actions = LinkMovedFileActions(actions);
-            actions = LinkDeletDirectoryActions(actions);
+            actions = LinkDeletedDirectoryActions(actions);
 
             return actions;
         }
@@ -48,7 +48,7 @@ namespace SyncLib.Syncing
             return actions;
         }
 
-        public static List<ISyncHandleAction> LinkDeletDirectoryActions(List<ISyncHandleAction> actions)
+        public static List<ISyncHandleAction> LinkDeletedDirectoryActions(List<ISyncHandleAction> actions)
         {
             foreach (ISyncHandleAction action in actions)
             {

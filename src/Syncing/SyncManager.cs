@@ -83,10 +83,10 @@ namespace SyncLib.Syncing
             return null;
         }
 
-        public static List<Sync> Get(string pWorkpsaceName)
+        public static List<Sync> Get(string pWorkspaceName)
         {
             lock (_dicSyncs)
-                return _dicSyncs.Where(s => s.Value.LocalReplica.WorkspaceName == pWorkpsaceName).Select(s => s.Value).ToList();
+                return _dicSyncs.Where(s => s.Value.LocalReplica.WorkspaceName == pWorkspaceName).Select(s => s.Value).ToList();
         }
     }
 }

@@ -10,7 +10,7 @@ namespace SyncLib.Syncing
 {
     public class SyncTimerComponent : ISyncTimerComponent
     {
-        private DateTime _SyncFormDtime = new DateTime();
+        private DateTime _SyncFromDtime = new DateTime();
         private DateTime _FullSyncTimer = new DateTime();
 
         private ILog SyncLog { get; set; }
