@@ -73,11 +73,11 @@ namespace SyncLib.Syncing
                 }
                 else if (ex is FileSystemException)
                 {
-                    result = HandleFileSystemExceptionException(ex as FileSystemException);
+                    result = HandleFileSystemException(ex as FileSystemException);
                 }
                 else if (ex is SyncHandlerException)
                 {
-                    result = HandleSyncHandlerExceptionException(ex as SyncHandlerException);
+                    result = HandleSyncHandlerException(ex as SyncHandlerException);
                 }
                 else if (ex is RequestMessageTimeoutException)
                 {                    
@@ -172,14 +172,14 @@ namespace SyncLib.Syncing
             return SyncHandleResult.FailedPath;
         }
 
-        private SyncHandleResult HandleFileSystemExceptionException(FileSystemException ex)
+        private SyncHandleResult HandleFileSystemException(FileSystemException ex)
         {                        
             HandleSyncError(SyncError.Unknown, ex.Message);
             
             return SyncHandleResult.FailedPath;
         }
 
-        private SyncHandleResult HandleSyncHandlerExceptionException(SyncHandlerException ex)
+        private SyncHandleResult HandleSyncHandlerException(SyncHandlerException ex)
         {        
             if (ex.InnerException != null)
                         {
