@@ -125,7 +125,9 @@ namespace SyncLib.Syncing
             handler.OnFailedPath += (o, e) => { OnFailedPath?.Invoke(o, e); };
             handler.OnComplete += (o, e) =>
             {
-                _CompletedLoad += handler.TotalLoad;
+                Interlocked.Add(ref _CompletedLoad, handler.TotalLoad);
+                lock (_HandlerTypeCounts)
+                    _HandlerTypeCounts[handler.GetType()]--;
                 OnProgressionUpdated(o, new SyncHandleProgressionArgs(_CompletedLoad, _TotalLoad));
                 OnComplete?.Invoke(o, e);
             };
@@ -217,6 +219,7 @@ namespace SyncLib.Syncing
             }
             catch (Exception)
             {
+                _Executing = false;
                 throw;
             }
             _Executing = false;

@@ -23,52 +23,52 @@ namespace SyncLib.Syncing
 
         public override Task Execute()
         {
-            try
+            return Task.Run(async () =>
             {
-                return Task.Run(async () =>
+                try
                 {
                     await base.Execute();
-
+                }
+                catch (Exception)
+                {
                     if (Moved != null)
                     {
-                        Moved(this, true);
+                        Moved(this, false);
                     }
-                });
-            }
-            catch (Exception)
-            {
-                if (Moved != null)
-                {
-                    Moved(this, false);
+
+                    throw;
                 }
 
-                throw;
-            }
+                if (Moved != null)
+                {
+                    Moved(this, true);
+                }
+            });
         }
 
         public override Task Execute(ISyncHandleAction callingAction)
         {
-            try
+            return Task.Run(async () =>
             {
-                return Task.Run(async () =>
+                try
                 {
                     await base.Execute(callingAction);
-
+                }
+                catch (Exception)
+                {
                     if (Moved != null)
                     {
-                        Moved(this, true);
+                        Moved(this, false);
                     }
-                });
-            }
-            catch (Exception)
-            {
-                if (Moved != null)
-                {
-                    Moved(this, false);
+
+                    throw;
                 }
 
-                throw;
-            }
+                if (Moved != null)
+                {
+                    Moved(this, true);
+                }
+            });
         }
 
         #endregion

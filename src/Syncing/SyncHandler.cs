@@ -35,6 +35,7 @@ namespace SyncLib.Syncing
         #region Fields
         //-----------------------------------------------------------------------
         private int _LastUpdateTickCount = Environment.TickCount;
+        private static readonly object _AvgTimeLock = new object();
         #endregion
 
         #region Public methods
@@ -116,7 +117,8 @@ namespace SyncLib.Syncing
                 HandledLoad = TotalLoad;
                 
                 TimeSpan timeSpan = TimeSpan.FromMilliseconds(Environment.TickCount - _LastUpdateTickCount);
-                UpdateAvgTime(timeSpan, true);
+                lock (_AvgTimeLock)
+                    UpdateAvgTime(timeSpan, true);
                 OnComplete?.Invoke(this, SyncHandleEventArgs.GetEventArgs(CompareEvent, result));
             }            
         }
@@ -128,7 +130,8 @@ namespace SyncLib.Syncing
         private void TimerElapsed(object sender, ElapsedEventArgs e)
         {
             _LastUpdateTickCount = Environment.TickCount;
-            UpdateAvgTime(new TimeSpan(0, 0, 0, 0, TIMER_INTERVAL), false);
+            lock (_AvgTimeLock)
+                UpdateAvgTime(new TimeSpan(0, 0, 0, 0, TIMER_INTERVAL), false);
 
             OnProgressionUpdate?.Invoke(sender, new SyncHandleProgressionArgs(HandledLoad , TotalLoad));
         }

@@ -31,7 +31,7 @@ namespace SyncLib.Syncing
             lock (_dicSyncs)
             {
                 if (_dicSyncs.ContainsKey(pSync.SyncID))
-                    _dicSyncs.Remove(pSync.SyncID);
+                    Remove(pSync.SyncID);
 
                 _dicSyncs.Add(pSync.SyncID, pSync);
                 _dicSyncs[pSync.SyncID].Client.disconnected += Client_Disconnected;

@@ -63,7 +63,7 @@ namespace SyncLib.Syncing.Remote.File
                 if (_LastHandleCompletionTimes.Count == 0)
                     _LastHandleCompletionTimes.Add(elapsedTime);
                 else
-                    _LastHandleCompletionTimes.Last().Add(elapsedTime);
+                    _LastHandleCompletionTimes[_LastHandleCompletionTimes.Count - 1] = _LastHandleCompletionTimes.Last().Add(elapsedTime);
             }
             _AvgCompletionTime = CalculateAvgTimeSpan(_LastHandleCompletionTimes);
         }
