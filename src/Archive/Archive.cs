@@ -551,7 +551,7 @@ namespace SyncLib.Archive
         /// <param name="filePath">Path to Create Event for</param>
         public void CreateEventIfParentExists(string filePath)
         {
-            if (!CanDeleteEvents)
+            if (!CanSaveEvents)
                 return;
             if (this.FilterIfNeeded(filePath))
                 return;

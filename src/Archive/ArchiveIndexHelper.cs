@@ -171,8 +171,14 @@ namespace SyncLib.Archive
 
             pPaths = FilterIfNeeded(pPaths);
             SetupBeforeIndexing();
-            IndexNodes(pPaths);
-            CleanupAfterIndexing(objStart);
+            try
+            {
+                IndexNodes(pPaths);
+            }
+            finally
+            {
+                CleanupAfterIndexing(objStart);
+            }
         }
 
         private List<INodeInfo> CreateNodesFromEvents(IEnumerable<IReplicaEvent> pEvents)
@@ -346,7 +352,7 @@ namespace SyncLib.Archive
                             {
                                 if (fileNode.Type != NodeType.Directory)
                                 {
-                                    var archivedNode = Archive.GetNode(fileNode.RelativePath) as IFileNode;
+                                    var archivedNode = Archive.GetNode(fileNode.RelativePath);
                                     if (GetNodeFromFilesystem(fileNode.RelativePath) as IFileNode == null ||
                                         archivedNode == null)
                                     {
@@ -354,7 +360,7 @@ namespace SyncLib.Archive
                                     }
                                 }
 
-                                uowArchive.Nodes.DeleteByPath(fileNode.RelativePath, Replica.WorkspaceName);
+                                uowArchive.Nodes.DeleteTree(fileNode.RelativePath, Replica.WorkspaceName);
                                 uowArchive.Nodes.Add(new Database.Node(fileNode, node.RelativePath, Replica.WorkspaceName));
                                 existingUpdatedNodes.Add(fileNode.Path);
                                 uowArchive.Complete();

@@ -137,7 +137,8 @@ namespace SyncLib.Messaging
                     // Connection is established, send own ident info
                     try
                     {
-                        this.Request<ACK>(new Ident(ClientInfo)).Wait(Settings.MessageTimeOut);
+                        if (!this.Request<ACK>(new Ident(ClientInfo)).Wait(Settings.MessageTimeOut))
+                            throw new RequestMessageTimeoutException(Settings.MessageTimeOut / 1000.0, "The ident message has not received a response in time");
 
                         // Handshake completed: Update client status
                         Status = ConnectionStatus.Connected;
@@ -151,7 +152,8 @@ namespace SyncLib.Messaging
                     }
                     catch(Exception pEx)
                     {
-                        Log.Error("Client " + ID.ToString() + ": failed sending ident info");
+                        Log.Error("Client " + ID.ToString() + ": failed sending ident info", pEx);
+                        Close();
                     }
                 });
             };
@@ -227,6 +229,7 @@ namespace SyncLib.Messaging
                         Log.Error("Request failed inner ex", pIEx);
                     }
                 }
+                _dicRequests.Remove(pMessage.ID);
                 throw;
             }
         }
@@ -242,10 +245,18 @@ namespace SyncLib.Messaging
             MessageSender objSender = new MessageSender(this, pMessage);
             _dicRequests.Add(pMessage.ID, objSender);
 
-            ResponseMessage objReturn = await objSender.Send();
-            _dicRequests.Remove(pMessage.ID);
+            try
+            {
+                ResponseMessage objReturn = await objSender.Send();
+                _dicRequests.Remove(pMessage.ID);
 
-            return objReturn;
+                return objReturn;
+            }
+            catch
+            {
+                _dicRequests.Remove(pMessage.ID);
+                throw;
+            }
         }
 
         public async Task<ResponseMessage> UnSubscribe(UnSubscribeMessage pMessage)
@@ -253,10 +264,18 @@ namespace SyncLib.Messaging
             MessageSender objSender = new MessageSender(this, pMessage);
             _dicRequests.Add(pMessage.ID, objSender);
 
-            ResponseMessage objReturn = await objSender.Send();
-            _dicRequests.Remove(pMessage.ID);
+            try
+            {
+                ResponseMessage objReturn = await objSender.Send();
+                _dicRequests.Remove(pMessage.ID);
 
-            return objReturn;
+                return objReturn;
+            }
+            catch
+            {
+                _dicRequests.Remove(pMessage.ID);
+                throw;
+            }
         }
 
         public void raiseEvent(EventMessage pEvent)

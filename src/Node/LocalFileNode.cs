@@ -37,7 +37,7 @@ namespace SyncLib.Node
         public override int CreationTimeUtc
         {
             get => (int)UnixTimeStamp.DateTimeToUnixTime(Info.CreationTimeUtc);
-            set => File.SetCreationTimeUtc(Path, UnixTimeStamp.UnixTimeToDateTime(value));
+            set => Info.CreationTimeUtc = UnixTimeStamp.UnixTimeToDateTime(value);
         }
 
         public override bool Hidden
@@ -49,11 +49,11 @@ namespace SyncLib.Node
                 if (value)
 
                 {
-                    File.SetAttributes(Path, att | FileAttributes.Hidden);
+                    Info.Attributes = att | FileAttributes.Hidden;
                 }
                 else
                 {
-                    File.SetAttributes(Path, att & ~FileAttributes.Hidden);
+                    Info.Attributes = att & ~FileAttributes.Hidden;
                 }
             }
         }
@@ -87,7 +87,7 @@ namespace SyncLib.Node
                 }
                 return (int)UnixTimeStamp.DateTimeToUnixTime(Info.LastWriteTimeUtc);
             }
-            set => File.SetLastWriteTimeUtc(Path, UnixTimeStamp.UnixTimeToDateTime(value));
+            set => Info.LastWriteTimeUtc = UnixTimeStamp.UnixTimeToDateTime(value);
         }
 
         string _hash = null;
@@ -111,9 +111,9 @@ namespace SyncLib.Node
             {
                 FileAttributes att = File.GetAttributes(Path);
                 if (value)
-                    File.SetAttributes(Path, att | FileAttributes.ReadOnly);
+                    Info.Attributes = att | FileAttributes.ReadOnly;
                 else
-                    File.SetAttributes(Path, att & ~FileAttributes.ReadOnly);
+                    Info.Attributes = att & ~FileAttributes.ReadOnly;
             }
         }
 

@@ -204,7 +204,7 @@ namespace SyncLib.Replica
             {
                 File.Delete(tempFile);
             }
-            Stream deltaStream = NomadeskLibrsync.NomadeskLibrsync.GetChangesFromPath(fullPath, delta);
+            using Stream deltaStream = NomadeskLibrsync.NomadeskLibrsync.GetChangesFromPath(fullPath, delta);
             using (FileStream fileStream = new FileStream(tempFile, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
             {
                 File.SetAttributes(tempFile, FileAttributes.Hidden);
@@ -573,14 +573,16 @@ namespace SyncLib.Replica
                 Thread.CurrentThread.Priority = ThreadPriority.Lowest;
                 while (!_objQueueCancelationSource.IsCancellationRequested)
                 {
+                    bool counted = false;
                     try
                     {
                         List<IReplicaEvent> items = _queue.Take(_objQueueCancelationToken);
-                        while(_intQueueCounter > 1)
+                        while(Interlocked.Increment(ref _intQueueCounter) > 2)
                         {
+                            Interlocked.Decrement(ref _intQueueCounter);
                             Thread.Sleep(1000);
                         }
-                        _intQueueCounter++;
+                        counted = true;
                         while (_queue.Count > 0)
                         {
                             items.AddRange(_queue.Take());
@@ -598,7 +600,8 @@ namespace SyncLib.Replica
                     }
                     finally
                     {
-                        _intQueueCounter--;
+                        if (counted)
+                            Interlocked.Decrement(ref _intQueueCounter);
                     }
                 }
             });

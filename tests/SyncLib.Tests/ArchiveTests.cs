@@ -47,6 +47,12 @@ namespace SyncLib.Tests
             });
             TestReplica.WaitFor(() => test.ArchiveTree().SequenceEqual(test.FolderTree()));
             Assert.Equal(1, test.ArchiveTree()["a.txt"]);
+
+            // a directory replaced by a file of the same name
+            Directory.Delete(test.Full("new"), true);
+            test.Write("new", "now a file");
+            test.Replica.IndexFullArchive();
+            Assert.Equal(test.FolderTree(), test.ArchiveTree());
         }
 
         private static List<Event> Events(TestReplica pTest, EventHelper pHelper, params (string Path, ReplicaEventType Type)[] pChanges)

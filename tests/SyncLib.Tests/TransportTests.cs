@@ -57,6 +57,17 @@ namespace SyncLib.Tests
             TestReplica.WaitFor(() => first.Status == ConnectionStatus.Disconnected);
             Assert.Equal(ConnectionStatus.Connected, second.Status);
             second.Close();
+
+            // a server that does not answer the Ident: the client closes instead of counting itself connected
+            var silent = new SSLTcpLib.Server.SSLTcpServer(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            connected = false;
+            client = new SyncClient();
+            client.connected += c => connected = true;
+            client.ConnectAsync("ws://127.0.0.1", silent.Port, new ClientInfo(Guid.NewGuid().ToString(), new Version(1, 0), LocationType.Desktop, "desk"), null);
+            TestReplica.WaitFor(() => client.Status == ConnectionStatus.Disconnected, 30);
+            Assert.False(connected);
+            silent.Stop();
         }
 
         [Fact]

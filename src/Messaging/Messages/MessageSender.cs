@@ -75,7 +75,7 @@ namespace SyncLib.Messaging.Messages
 
         public async Task<ResponseMessage> Send(System.Threading.CancellationToken pCancellationToken = default(System.Threading.CancellationToken))
         {
-            pCancellationToken.Register(() =>
+            using var objRegistration = pCancellationToken.Register(() =>
             {
                 _blnCancelled = true;
                 _objAutoResetEvent.Set();
@@ -119,6 +119,7 @@ namespace SyncLib.Messaging.Messages
             {
                 Log.Debug("Sending notification " + Request.Name);
                 Client.Send(Request.GetBytes());
+                Client.disconnected -= _objClient_Disconnected;
             });
         }
     }

@@ -12,6 +12,7 @@ namespace SyncLib.Messaging.Messages.Response
     {
         public GetDirectories(Guid pID, ResponseCode pStatus) : base(pID, pStatus)
         {
+            Directories = new List<RemoteDirectoryNode>();
         }
 
         [JsonConstructor]

@@ -12,6 +12,7 @@ namespace SyncLib.Messaging.Messages.Response
     {
         public GetFiles(Guid pID, ResponseCode pStatus) : base(pID, pStatus)
         {
+            Files = new List<RemoteFileNode>();
         }
 
         [JsonConstructor]

@@ -12,6 +12,7 @@ namespace SyncLib.Messaging.Messages.Response
     {
         public GetNodes(Guid pID, ResponseCode pStatus) : base(pID, pStatus)
         {
+            Nodes = new List<JsonNodeInfo>();
         }
 
         [JsonConstructor]

@@ -23,22 +23,22 @@ namespace SyncLib.Messaging.Messages.Events.Handlers
                 {
                     _lstListeners.Add(pArgs.WorkspaceName, new Dictionary<string, List<SyncClient>>());
                 }
-            }
 
-            lock (_lstListeners[pArgs.WorkspaceName])
-            {
-                if (!_lstListeners[pArgs.WorkspaceName].ContainsKey(pArgs.Path))
+                lock (_lstListeners[pArgs.WorkspaceName])
                 {
-                    _lstListeners[pArgs.WorkspaceName].Add(pArgs.Path, new List<SyncClient>());
-                }
-
-                lock (_lstListeners[pArgs.WorkspaceName][pArgs.Path])
-                {
-                    if (!_lstListeners[pArgs.WorkspaceName][pArgs.Path].Contains(pClient))
+                    if (!_lstListeners[pArgs.WorkspaceName].ContainsKey(pArgs.Path))
                     {
-                        pClient.disconnected += UnSubscribeClient;
-                        pClient.AuthContext.authContextRemoved += UnSubscribeClient;
-                        _lstListeners[pArgs.WorkspaceName][pArgs.Path].Add(pClient);
+                        _lstListeners[pArgs.WorkspaceName].Add(pArgs.Path, new List<SyncClient>());
+                    }
+
+                    lock (_lstListeners[pArgs.WorkspaceName][pArgs.Path])
+                    {
+                        if (!_lstListeners[pArgs.WorkspaceName][pArgs.Path].Contains(pClient))
+                        {
+                            pClient.disconnected += UnSubscribeClient;
+                            pClient.AuthContext.authContextRemoved += UnSubscribeClient;
+                            _lstListeners[pArgs.WorkspaceName][pArgs.Path].Add(pClient);
+                        }
                     }
                 }
             }
