@@ -247,15 +247,11 @@ namespace SyncLib.Messaging
 
             try
             {
-                ResponseMessage objReturn = await objSender.Send();
-                _dicRequests.Remove(pMessage.ID);
-
-                return objReturn;
+                return await objSender.Send();
             }
-            catch
+            finally
             {
                 _dicRequests.Remove(pMessage.ID);
-                throw;
             }
         }
 
@@ -266,15 +262,11 @@ namespace SyncLib.Messaging
 
             try
             {
-                ResponseMessage objReturn = await objSender.Send();
-                _dicRequests.Remove(pMessage.ID);
-
-                return objReturn;
+                return await objSender.Send();
             }
-            catch
+            finally
             {
                 _dicRequests.Remove(pMessage.ID);
-                throw;
             }
         }
 
